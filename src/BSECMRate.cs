@@ -1,0 +1,279 @@
+using System;
+using System.Net;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+
+namespace LTP
+{
+    /// <summary>
+     /// Class To Process BSECM Data
+     /// </summary>
+    public class BSECMRate
+    {
+        #region Variables
+        private Thread _DBThread = null;
+        private volatile bool bDBRunning = false;
+        long nTotalSql = 0;
+        #endregion
+
+        #region Ltp Update Process
+        /// <summary>
+        /// Create New Thread For Send Update
+        /// </summary>
+        private void UpdateDatabaseEx()
+        {
+            MyLinkList TempList = null;
+            
+            // Drains equity and index LTP nodes to Broadcast with segment "BSEEQ".
+            while (Variables.BSECMDBFront != null)
+            {
+                TempList = Variables.BSECMDBFront;
+                Variables.BSECMDBFront = Variables.BSECMDBFront.link;
+
+                try
+                {
+                    // The segment must be set before SendPacket because the sender thread may send
+                    // the node straight away.
+                    TempList.sSegment = "BSEEQ";
+                    Broadcast.SendPacket(TempList);
+                }
+                catch (Exception ex) { LogWriter.WriteLog(this, ex); }
+            }
+            
+            // Reset after draining so CreateLTPUpdateNode can start a new drain.
+            bDBRunning = false;
+        }
+
+        /// <summary>
+        /// Create LTp Update Node
+        /// </summary>
+        /// <param name="ltp"></param>
+        private void CreateLTPUpdateNode(LTPData ltp)
+        {
+            // Appends to the equity output queue; indices and prices share this queue.
+            MyLinkList TempList = new MyLinkList(ltp);
+            if (Variables.BSECMDBFront == null)
+            {
+                Variables.BSECMDBFront = TempList;
+                Variables.BSECMDBRear = Variables.BSECMDBFront;
+            }
+            else
+            {
+                Variables.BSECMDBRear.link = TempList;
+                Variables.BSECMDBRear = TempList;
+            }
+
+            if (!bDBRunning)
+            {
+                _DBThread = new Thread(UpdateDatabaseEx);
+                // Set before Start so a concurrent caller cannot start a duplicate drain thread.
+                bDBRunning = true;
+                _DBThread.Start();
+            }
+        }
+        #endregion
+
+        #region Broadcast Data Process BSE
+        /// <summary>
+        /// A. Take Packet From Queue
+        /// B. Extract Required Data
+        /// </summary>
+        public void BcastDataProcess()
+        {
+            MyLinkList TempList = null;
+
+            try
+            {                
+                while (Variables.BSECMFront != null)
+                {
+                    #region Get Data From Queue
+                    TempList = Variables.BSECMFront;
+
+                    Variables.BSECMProcess++;
+                    Variables.BSECMFront = Variables.BSECMFront.link;
+                    #endregion
+    
+                    // The first 4 bytes are the message type in network byte order; the parse that
+                    // follows depends on it.
+                    Int32 nMessageType = (Int32)RawDeserialize(TempList.data, 0, typeof(Int32));
+                    nMessageType = IPAddress.NetworkToHostOrder(nMessageType);
+
+                    #region Capital Market - BSE-BSE
+                    if (nMessageType == 2023)
+                    {
+                        //1)create object for BSE packet 2023
+                        PACKET2023 pk = new PACKET2023(TempList.data, 2023, "BSEEQ");
+                        LTPData[] tt = pk.Process2023();
+                        if (tt != null)
+                        {
+                            for (int count = 0; count < tt.Length; count++)
+                            {
+                                // Type 2023 forwards every record without the token/LTP filter
+                                // used for 2020.
+                                CreateLTPUpdateNode(tt[count]);
+                                nTotalSql++;
+                            }
+                        }
+                    }
+                    else if (nMessageType == 2020)
+                    {
+                        //2)create object for BSE packet 2020
+                        PACKET2023 pk = new PACKET2023(TempList.data, 2020, "BSEEQ");
+                        LTPData[] tt = pk.Process2020();
+                        if (tt != null)
+                        {
+                            for (int count = 0; count < tt.Length; count++)
+                            {
+                                // Equity tokens must be exactly 6 digits, e.g. 500325 passes and
+                                // 12345 is skipped, and the LTP must be positive.
+                                if (tt[count].nToken > 0 && tt[count].nToken.ToString().Length == 6 && tt[count].nLtp > 0.00m)
+                                { CreateLTPUpdateNode(tt[count]); }
+                                nTotalSql++;
+                            }
+                        }
+                    }
+                    else if (nMessageType == 1947 || nMessageType == 1948)
+                    {
+                        #region Indices Broadcast
+                        int n = 0;
+                        byte[] arrbfr = null;
+                        BSECM_BCAST_INDEX theBcastData = new BSECM_BCAST_INDEX();
+
+                        //read header
+                        BSECM_BCAST_INDEX_HEADER Header = (BSECM_BCAST_INDEX_HEADER)RawDeserialize(TempList.data, 0, typeof(BSECM_BCAST_INDEX_HEADER));
+                        // n begins as the header size, so index records are read from just after
+                        // the header.
+                        n = Marshal.SizeOf(Header);
+
+                        // Here the record count is used as read, with no NetworkToHostOrder call,
+                        // unlike the 2011/2012 branch and the FO 1947 branch.
+                        int nRecordCount = Header.NoOfRecord;
+
+                        for (int i = 0; i < nRecordCount; i++)
+                        {
+                            arrbfr = new byte[Marshal.SizeOf(theBcastData)];
+                            // A record is read only if a whole struct is left in the buffer;
+                            // otherwise the loop runs on without advancing.
+                            if (TempList.data.Length - n >= arrbfr.Length)
+                            {
+                                if (n > 0)
+                                {
+                                    Buffer.BlockCopy(TempList.data, n, arrbfr, 0, arrbfr.Length);
+                                    theBcastData = (BSECM_BCAST_INDEX)RawDeserialize(arrbfr, 0, typeof(BSECM_BCAST_INDEX));
+                                    LTPData pkt = new LTPData();
+                                    // The index value is sent in hundredths, e.g. 6543210 becomes
+                                    // 65432.10.
+                                    pkt.nLtp = Convert.ToDecimal(IPAddress.NetworkToHostOrder(theBcastData.IndexValue)) / 100;
+                                    pkt.nToken = 0;
+                                    pkt.nTotalTradedValue = 0;
+                                    pkt.nTotalTradedVolume = 0;
+                                    // The index ID bytes are decoded as ASCII, and any padding
+                                    // bytes stay in the string.
+                                    pkt.sIndex = Encoding.ASCII.GetString(theBcastData.IndexID);
+                                    // The integer divisions by 100 drop the paise before the
+                                    // difference is taken. E.g. close 5000000 and value 5050000
+                                    // give 10000/5000000*(50000-50500) = -1, then negated to 1.00
+                                    // (%). A zero close throws DivideByZeroException.
+                                    pkt.nIndexPerChange = -1 * Math.Round((10000 / Convert.ToDecimal(IPAddress.NetworkToHostOrder(theBcastData.IndexClose)) * ((IPAddress.NetworkToHostOrder(theBcastData.IndexClose) / 100) - (IPAddress.NetworkToHostOrder(theBcastData.IndexValue) / 100))), 2);
+                                    pkt.sLastUpdate = String.Empty;
+                                    CreateLTPUpdateNode(pkt);
+                                    // Moves to the next fixed-size record; the offset is advanced
+                                    // only after a successful read.
+                                    n += arrbfr.Length;
+                                    nTotalSql++;
+                                }
+                            }
+                        }
+                        #endregion
+                    }
+                    else if (nMessageType == 2011 || nMessageType == 2012)
+                    {
+                        #region Indices Broadcast
+                        int n = 0;
+                        byte[] arrbfr = null;
+                        BSECM_BCAST_INDEX_2011 theBcastData = new BSECM_BCAST_INDEX_2011();
+
+                        //read header
+                        BSECM_BCAST_INDEX_HEADER_2011 Header = (BSECM_BCAST_INDEX_HEADER_2011)RawDeserialize(TempList.data, 0, typeof(BSECM_BCAST_INDEX_HEADER_2011));
+                        n = Marshal.SizeOf(Header);
+
+                        // This header carries the count in network order, so it is swapped before
+                        // use.
+                        int nRecordCount = IPAddress.NetworkToHostOrder(Header.NoOfRecord);
+
+                        for (int i = 0; i < nRecordCount; i++)
+                        {
+                            arrbfr = new byte[Marshal.SizeOf(theBcastData)];
+                            // A record is parsed only while a full struct fits in the remaining
+                            // bytes.
+                            if (TempList.data.Length - n >= arrbfr.Length)
+                            {
+                                if (n > 0)
+                                {
+                                    Buffer.BlockCopy(TempList.data, n, arrbfr, 0, arrbfr.Length);
+                                    theBcastData = (BSECM_BCAST_INDEX_2011)RawDeserialize(arrbfr, 0, typeof(BSECM_BCAST_INDEX_2011));
+
+                                    LTPData pkt = new LTPData();
+                                    // Hundredths to units, e.g. 1234567 becomes 12345.67.
+                                    pkt.nLtp = Convert.ToDecimal(IPAddress.NetworkToHostOrder(theBcastData.IndexValue)) / 100;
+                                    pkt.nToken = 0;
+                                    pkt.nTotalTradedValue = 0;
+                                    pkt.nTotalTradedVolume = 0;
+                                    pkt.sIndex = Encoding.ASCII.GetString(theBcastData.IndexID);
+                                    // Same percent change as 1947: integer-truncated close minus
+                                    // value, scaled by 10000/close and negated, so it is positive
+                                    // when the index rises. A zero close throws.
+                                    pkt.nIndexPerChange = -1 * Math.Round((10000 / Convert.ToDecimal(IPAddress.NetworkToHostOrder(theBcastData.IndexClose)) * ((IPAddress.NetworkToHostOrder(theBcastData.IndexClose) / 100) - (IPAddress.NetworkToHostOrder(theBcastData.IndexValue) / 100))), 2);
+                                    pkt.sLastUpdate = String.Empty;
+                                    CreateLTPUpdateNode(pkt);
+                                    // Steps by one record size to reach the next index entry.
+                                    n += arrbfr.Length;
+                                    nTotalSql++;
+                                }
+                            }
+                        }
+                        #endregion
+                    }
+                    #endregion
+                }
+            }
+            catch (Exception ex) { LogWriter.WriteLog(this, ex); }
+            finally { Variables.bBSECMRunning = false; }
+        }
+
+        /// <summary>
+        /// A. Convert Byte[] To struct
+        /// </summary>
+        /// <param name="rawData"></param>
+        /// <param name="anyType"></param>
+        /// <returns></returns>
+        private static object RawDeserialize(byte[] rawData, int position, Type anyType)
+        {
+            Object obj = null;
+
+            try
+            {
+                // Unmanaged struct size, which can differ from the managed layout.
+                int rawsize = Marshal.SizeOf(anyType);
+                // This checks the total length only, which is correct here because every caller
+                // passes position 0.
+                if (rawsize > rawData.Length)
+                {
+                    return null;
+                }
+                IntPtr buffer = Marshal.AllocHGlobal(rawsize);
+                Marshal.Copy(rawData, position, buffer, rawsize);
+                obj = Marshal.PtrToStructure(buffer, anyType);
+                Marshal.FreeHGlobal(buffer);
+            }
+            catch (Exception ex)
+            {
+                LogWriter.WriteLog(ex);
+            }
+
+            return obj;
+        }
+        #endregion
+    }
+}

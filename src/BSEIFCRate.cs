@@ -1,0 +1,9 @@
+namespace LTP
+{
+    /// <summary>
+     /// Class To Process BSEIFC Data
+     /// </summary>
+    public class BSEIFCRate
+    {
+    }
+}

@@ -1,0 +1,236 @@
+using System;
+using System.Text;
+using System.Threading;
+using System.Net.Sockets;
+using System.Net;
+using System.Runtime.InteropServices;
+
+namespace LTP
+{
+    public class NSEFORate
+    {
+        Thread _DBThread;
+        volatile bool bDBRunning = false;
+        long nTotalSql = 0;
+
+        private void UpdateDatabaseEx()
+        {
+            MyLinkList LtpData = null;
+            while (Variables.NSEFODBFront != null)
+            {
+                LtpData = Variables.NSEFODBFront;
+                Variables.NSEFODBFront = Variables.NSEFODBFront.link;
+                try
+                {
+                    LtpData.sSegment = "NSEFO";
+                    Broadcast.SendPacket(LtpData);
+                }
+                catch (Exception ex)
+                {
+                    LogWriter.WriteLog(this, ex);
+                }
+            }
+            bDBRunning = false;
+        }
+
+        public void BcastDataProcess()
+        {
+            DateTime dt = new DateTime(1980, 1, 1);
+            byte[] cComp = null;
+            byte[] cCompIp = null;
+            int nMovetrack = 0;
+            short nOutBytes = 0;
+            LZOCompressor LZO;
+            short nPacketsPerMessage = 0;
+            short nTransCode = 0;
+            try
+            {
+                LZO = new LZOCompressor();
+                while (Variables.NSEFOFront != null)
+                {
+                    if ((Variables.NSEFOReceive - Variables.NSEFOProcess) > 10000)
+                    {
+                        Variables.NSEFOFront = null;
+                        Variables.NSEFOProcess = Variables.NSEFOReceive;
+                        return;
+                    }
+                    MyLinkList LtpData = Variables.NSEFOFront;
+                    Variables.NSEFOProcess = (Variables.NSEFOProcess + 1);
+                    Variables.NSEFOFront = Variables.NSEFOFront.link;
+
+                    NSEFO_BCAST_PACKET dnrPacket = RawDeserialize<NSEFO_BCAST_PACKET>(LtpData.data);
+                    {
+                        nPacketsPerMessage = IPAddress.NetworkToHostOrder(dnrPacket.NoOfPacket);
+                        if (nPacketsPerMessage >= 1 && nPacketsPerMessage <= 2)
+                        {
+                            #region With Compression
+                            nMovetrack = 0;
+                            for (int i = 0; i < nPacketsPerMessage; i++)
+                            {
+                                cComp = null;
+                                        nOutBytes = IPAddress.NetworkToHostOrder(BitConverter.ToInt16(dnrPacket.cCompData, nMovetrack));
+                                        if (nOutBytes != 0)
+                                        {
+                                            cCompIp = new byte[nOutBytes];
+                                            Buffer.BlockCopy(dnrPacket.cCompData, (nMovetrack + 2), cCompIp, 0, nOutBytes);
+                                            //Decompress the data
+                                            cComp = LZO.Decompress(cCompIp);
+                                        }
+                                        else
+                                        {
+                                            cComp = new byte[dnrPacket.cCompData.Length - 2];
+                                            Buffer.BlockCopy(dnrPacket.cCompData, (nMovetrack + 2), cComp, 0, dnrPacket.cCompData.Length - 2);
+                                        i = 2;
+                                        }
+
+                                        {
+                                        NSEFO_BCAST_HEAD head = RawDeserialize<NSEFO_BCAST_HEAD>(cComp);
+                                        nTransCode = IPAddress.NetworkToHostOrder(head.TransCode);
+                                            if (IPAddress.NetworkToHostOrder(head.ErrorCode) == 0)
+                                            {
+                                                if (nTransCode == 7208 && cComp.Length >= Marshal.SizeOf(typeof(NSEFO_BCAST_ONLY_MBP)))
+                                                {
+                                                    NSEFO_BCAST_ONLY_MBP ltpData = RawDeserialize<NSEFO_BCAST_ONLY_MBP>(cComp);
+                                                    {
+                                                        for (int j = 0; j < IPAddress.NetworkToHostOrder(ltpData.NoOfRecord) && j < ltpData.data.Length; j++)
+                                                        {
+                                                            LTPData ltp = new LTPData();
+                                                            ltp.nLtp = ((decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].LastTradedPrice) / 100);
+                                                            ltp.nToken = IPAddress.NetworkToHostOrder(ltpData.data[j].Token);
+                                                            ltp.nTotalTradedVolume = (decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].VolumeTradedToday);
+                                                            ltp.nTotalTradedValue = ltp.nTotalTradedVolume * (decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].VolumeTradedToday);
+                                                            ltp.sLastUpdate = dt.AddSeconds((double)IPAddress.NetworkToHostOrder(ltpData.data[j].LastTradeTime)).ToString("HH:mm:ss");
+                                                            ltp.nDayClose = ((decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].ClosingPrice) / 100);
+                                                            ltp.nDayOpen = ((decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].OpenPrice) / 100);
+                                                            ltp.nDayHigh = ((decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].HighPrice) / 100);
+                                                            ltp.nDayLow = ((decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].LowPrice) / 100);
+                                                            ltp.nOpenintrest = 0.00M;
+                                                                CreateLTPUpdateNode(ltp);
+                                                                nTotalSql++;
+                                                    }
+                                                    }
+                                                }
+                                                else if (nTransCode == 7207 && cComp.Length >= Marshal.SizeOf(typeof(NSEFO_BCAST_INDICES)))
+                                                {
+                                                    NSEFO_BCAST_INDICES ltpData = RawDeserialize<NSEFO_BCAST_INDICES>(cComp);
+                                                    {
+                                                        for (int j = 0; j < IPAddress.NetworkToHostOrder(ltpData.NoOfRecord) && j < ltpData.IndexData.Length; j++)
+                                                        {
+                                                            LTPData ltp = new LTPData();
+                                                            ltp.nLtp = ((decimal)IPAddress.NetworkToHostOrder(ltpData.IndexData[j].IndexValue) / 100);
+                                                            ltp.nToken = 0;
+                                                            ltp.nTotalTradedValue = 0M;
+                                                            ltp.nTotalTradedVolume = 0M;
+                                                            ltp.sLastUpdate = "";
+                                                            ltp.sIndex = Encoding.ASCII.GetString(ltpData.IndexData[j].IndexName).Trim();
+                                                            ltp.nIndexPerChange = ((decimal)IPAddress.NetworkToHostOrder(ltpData.IndexData[j].PercentChange) / 100.00M);
+                                                                CreateLTPUpdateNode(ltp);
+                                                                nTotalSql++;
+                                                        }
+                                                    }
+                                                }
+                                                else if (nTransCode == 7202 && cComp.Length >= Marshal.SizeOf(typeof(NSEFO_BCAST_TICKER)))
+                                                {
+                                                    NSEFO_BCAST_TICKER ltpData = RawDeserialize<NSEFO_BCAST_TICKER>(cComp);
+                                                    {
+                                                        for (int j = 0; j < IPAddress.NetworkToHostOrder(ltpData.NoOfRecord) && j < ltpData.IndexData.Length; j++)
+                                                        {
+                                                            LTPData ltp = new LTPData();
+                                                            ltp.nLtp = ((decimal)IPAddress.NetworkToHostOrder(ltpData.IndexData[j].FillPrice) / 100);
+                                                            ltp.nToken = IPAddress.NetworkToHostOrder(ltpData.IndexData[j].TokenNo);
+                                                            ltp.nTotalTradedVolume = (decimal)IPAddress.NetworkToHostOrder(ltpData.IndexData[j].FillVolume);
+                                                            ltp.nTotalTradedValue = ltp.nLtp * ltp.nTotalTradedVolume;
+                                                            ltp.sLastUpdate = DateTime.Now.ToString("HH:mm:ss");
+                                                            ltp.nDayClose = 0.00M;
+                                                            ltp.nDayOpen = 0.00M;
+                                                            ltp.nDayHigh = 0.00M;
+                                                            ltp.nDayLow = 0.00M;
+                                                            ltp.nOpenintrest = ((decimal)IPAddress.NetworkToHostOrder(ltpData.IndexData[j].OpenInterest) / 100);
+                                                            ltp.sIndex = string.Empty;
+                                                                CreateLTPUpdateNode(ltp);
+                                                                nTotalSql++;
+                                                        }
+                                                    }
+                                                }
+                                            }
+                                        }
+                                if (nPacketsPerMessage > 1) { nMovetrack = nMovetrack + nOutBytes + 2; }
+                            }
+                            #endregion
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LogWriter.WriteLog(this, ex);
+            }
+            finally
+            {
+                Variables.bNSEFORunning = false;
+            }
+        }
+
+        private void CreateLTPUpdateNode(LTPData ltp)
+        {
+            MyLinkList LtpData = new MyLinkList(ltp);
+            if (Variables.NSEFODBFront == null)
+            {
+                Variables.NSEFODBFront = LtpData;
+                Variables.NSEFODBRear = Variables.NSEFODBFront;
+            }
+            else
+            {
+                Variables.NSEFODBRear.link = LtpData;
+                Variables.NSEFODBRear = LtpData;
+            }
+            if (bDBRunning == false)
+            {
+                try
+                {
+                    _DBThread = null;
+                    GC.Collect();
+                    _DBThread = new Thread(new ThreadStart(UpdateDatabaseEx));
+                    bDBRunning = true;
+                    _DBThread.Start();
+                }
+                catch (Exception ex)
+                { LogWriter.WriteLog(this, ex); }
+            }
+        }
+
+        #region Marshal
+        static object RawDeserialize(byte[] rawData, int position, Type anyType)
+        {
+            object obj = null;
+            try
+            {
+                int rawsize = Marshal.SizeOf(anyType);
+                if (rawsize > rawData.Length) { return null; }
+                IntPtr buffer = Marshal.AllocHGlobal(rawsize);
+                Marshal.Copy(rawData, position, buffer, rawsize);
+                obj = Marshal.PtrToStructure(buffer, anyType);
+                Marshal.FreeHGlobal(buffer);
+            }
+            catch (Exception ex)
+            {
+                LogWriter.WriteLog(ex);
+            }
+            return obj;
+        }
+
+        public static T RawDeserialize<T>(byte[] bytes) where T : struct
+        {
+            if (bytes == null || bytes.Length < Marshal.SizeOf(typeof(T)))
+            {
+                throw new ArgumentException("Buffer is shorter than " + typeof(T).Name + ".", "bytes");
+            }
+            GCHandle gch = GCHandle.Alloc(bytes, GCHandleType.Pinned);
+            T type = (T)Marshal.PtrToStructure(gch.AddrOfPinnedObject(), typeof(T));
+            gch.Free();
+            return type;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,47 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace LTP
+{
+    /// <summary>
+    /// Same layout as NSECOM_MBP_DATA; keep the two in step, since Pack = 2 and field order fix
+    /// every offset.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 2)]
+    public struct NSEFO_MBP_DATA
+    {
+        public Int32 Token;
+        public Int16 BookType;
+        public Int16 TradingStatus;
+        public Int32 VolumeTradedToday;
+        public Int32 LastTradedPrice;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
+        public Byte[] NetChangeIndicator;
+        public Int32 NetPriceChangeFromClosingPrice;
+        public Int32 LastTradeQuantity;
+        public Int32 LastTradeTime;
+        public Int32 AverageTradePrice;
+        public Int16 AuctionNumber;
+        public Int16 AuctionStatus;
+        public Int16 InitiatorType;
+        public Int32 InitiatorPrice;
+        public Int32 InitiatorQuantity;
+        public Int32 AuctionPrice;
+        public Int32 AuctionQuantity;
+        /// <summary>
+        /// Exactly ten entries of NSEFO_MBP_INFORMATION are marshalled inline.
+        /// </summary>
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 10, ArraySubType = UnmanagedType.Struct)]
+        public NSEFO_MBP_INFORMATION[] mbp_info;
+        public Int16 BbTotalBuyFlag;
+        public Int16 BbTotalSellFlag;
+        public Int64 TotalBuyQuantity;
+        public Int64 TotalSellQuantity;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
+        public Byte[] buffer3;
+        public Int32 ClosingPrice;
+        public Int32 OpenPrice;
+        public Int32 HighPrice;
+        public Int32 LowPrice;
+    }
+}
