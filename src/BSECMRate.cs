@@ -146,9 +146,8 @@ namespace LTP
                         // the header.
                         n = Marshal.SizeOf(Header);
 
-                        // Here the record count is used as read, with no NetworkToHostOrder call,
-                        // unlike the 2011/2012 branch and the FO 1947 branch.
-                        int nRecordCount = Header.NoOfRecord;
+                        // The count arrives in network order, as in the 2011/2012 branch.
+                        int nRecordCount = IPAddress.NetworkToHostOrder(Header.NoOfRecord);
 
                         for (int i = 0; i < nRecordCount; i++)
                         {

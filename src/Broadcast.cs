@@ -37,6 +37,9 @@ namespace LTP
                 try
                 {
                     #region Prepare Queue
+                    // The node arrives from a segment's update queue; its old link must not lead
+                    // the sender on to nodes that are still to be queued here.
+                    pkt.link = null;
                     if (Front == null)
                     {
                         Front = pkt;

@@ -22,6 +22,8 @@ namespace LTP
         private const long sSign = unchecked((long)0x8000000000000000);
 
         private int payloadoffset = 0;
+        // The last compact header of this reader's feed; a field a packet leaves out keeps its value.
+        private PmcHeader prevpmc = new PmcHeader();
 
         /// <summary>
         /// Worker body that broadcasts queued updates in FIFO order until the queue is empty. Each
@@ -308,7 +310,6 @@ namespace LTP
 
             try
             {
-                PmcHeader prevpmc = new PmcHeader();
                 while (Variables.DGCXFront != null)
                 {
                     try
@@ -478,8 +479,8 @@ namespace LTP
                                                         ltpdata.nLtp = Convert.ToDecimal(blinkdata.packet[10].FiledValue) / 1000000;
                                                         ltpdata.nDayHigh = Convert.ToDecimal(blinkdata.packet[26].FiledValue) / 1000000;
                                                         ltpdata.nDayLow = Convert.ToDecimal(blinkdata.packet[27].FiledValue) / 1000000;
-                                                        ltpdata.nTotalTradedVolume = Convert.ToDecimal(blinkdata.packet[34].FiledValue) / 1000000;
-                                                        ltpdata.nTotalTradedValue = Convert.ToDecimal(blinkdata.packet[33].FiledValue) / 1000000;
+                                                        ltpdata.nTotalTradedVolume = Convert.ToDecimal(blinkdata.packet[33].FiledValue) / 1000000;
+                                                        ltpdata.nTotalTradedValue = Convert.ToDecimal(blinkdata.packet[34].FiledValue) / 1000000;
                                                         ltpdata.sIndex = string.Empty;
 
 
@@ -553,6 +554,7 @@ namespace LTP
                                 payloadoffset = offset;
 
                                 offset += pmc.DATA_SIZE;
+                                prevpmc = pmc;
                             }
 
                         }

@@ -152,16 +152,16 @@ namespace LTP
                     // multicast traffic. The socket must already be bound.
                     _Udp.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, new MulticastOption(_McastIP, _LocalIP));
                 }
-                //start the thread that reads UDP data
-                _LocalThread.Start();
-                // The recording file is opened only after the thread has started, so early packets
-                // may reach the receive loop while bw is still null.
+                // The recording file is opened before the thread starts, so the first packet
+                // already finds bw.
                 if (Variables.sCreateFile == "Y")
                 {
                     // FileMode.Create truncates any earlier recording for this segment. The file
                     // goes in the current directory.
                     bw = new BinaryWriter(File.Open(sSegment+".dat", FileMode.Create, FileAccess.Write));
                 }
+                //start the thread that reads UDP data
+                _LocalThread.Start();
             }
             catch (Exception a)
             {
@@ -563,6 +563,7 @@ namespace LTP
                     // Cleared each pass so that no node queued by an earlier pass shares this
                     // pass's array; every packet gets a fresh array below.
                     buffer = null;
+                    iRead = 0;
                     Buffer.SetByte(rbuffer, 0, 0);
 
                     EndPoint _EP = new IPEndPoint(IPAddress.Any, 0);
@@ -577,8 +578,7 @@ namespace LTP
                     {
                         LogWriter.Log(ex);
                     }
-                    // iRead is not reset inside the loop, so after a receive that throws it still
-                    // holds the previous packet's length.
+                    // iRead is reset on every pass, so a receive that throws queues nothing.
                     if (iRead > 0)
                     {
                         // A new array per packet is needed because the queue node keeps a
@@ -929,60 +929,18 @@ namespace LTP
 
         /// <summary>
         /// Closing the socket makes the blocking ReceiveFrom throw, which ends the receive thread.
-        /// Only the segment codes listed here close their socket, and the recording file is not
-        /// closed here.
+        /// Every segment closes its socket, and the recording file is closed once the thread has
+        /// ended.
         /// </summary>
         public void Stop()
         {
             try
             {
-                if (_sSegment == "NSEEQ")
+                _Udp.Close();
+                _LocalThread.Join();
+                if (bw != null)
                 {
-                    _Udp.Close();
-                }
-                else if (_sSegment == "NSEFO")
-                {
-                    _Udp.Close();
-                }
-                else if (_sSegment == "BSEEQ")
-                {
-                    _Udp.Close();
-                }
-                else if (_sSegment == "BSECD")
-                {
-                    _Udp.Close();
-                }
-                else if (_sSegment == "BSEFO")
-                {
-                    _Udp.Close();
-                }
-                else if (_sSegment == "MCX")
-                {
-                    _Udp.Close();
-                }
-                else if (_sSegment == "NCDEX")
-                {
-                    _Udp.Close();
-                }
-                else if (_sSegment == "NSECD")
-                {
-                    _Udp.Close();
-                }
-                else if (_sSegment == "MCXCD")
-                {
-                    _Udp.Close();
-                }
-                else if (_sSegment == "MCXEQ")
-                {
-                    _Udp.Close();
-                }
-                else if (_sSegment == "MCXFO")
-                {
-                    _Udp.Close();
-                }
-                else if (_sSegment == "DGCX")
-                {
-                    _Udp.Close();
+                    bw.Close();
                 }
             }
             catch (System.Exception ex)

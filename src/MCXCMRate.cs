@@ -91,7 +91,7 @@ namespace LTP
                     umcData = null;
                     myData = null;
 
-                    if (Xceed.Uncompress(ref ArrVar, out myData, true) != xcdCompressionError.xcdNoError) continue;
+                    if (Xceed.Uncompress(ref ArrVar, out myData, true) != xcdCompressionError.xceSuccess) continue;
                     umcData = (byte[])myData;
                     // The output must be at least as large as the header struct. Otherwise the
                     // header read would get a null back and the cast to a struct would throw.
@@ -113,7 +113,7 @@ namespace LTP
                     ltp.nToken = (int)CM_PICTURE.InstrumentIdentifier;
                     ltp.nTotalTradedVolume = (decimal)CM_PICTURE.TotalQuantityTraded;
                     ltp.nTotalTradedValue = (decimal)CM_PICTURE.TotalTradedValue;
-                    ltp.sLastUpdate = CM_PICTURE.LastTradeTime.ToString("HH:mm:ss");
+                    ltp.sLastUpdate = dtC.AddSeconds(CM_PICTURE.LastTradeTime).ToString("HH:mm:ss");
                     ltp.sIndex = string.Empty;
                     CreateLTPUpdateNode(ltp);
                     nTotalSql++;

@@ -92,7 +92,7 @@ namespace LTP
                     umcData = null;
                     myData = null;
 
-                    if (Xceed.Uncompress(ref ArrVar, out myData, true) != xcdCompressionError.xcdNoError) continue;
+                    if (Xceed.Uncompress(ref ArrVar, out myData, true) != xcdCompressionError.xceSuccess) continue;
                     umcData = (byte[])myData;
                     // The output must be at least as large as the header struct. Otherwise the
                     // header read would get a null back and the cast to a struct would throw.
@@ -114,7 +114,7 @@ namespace LTP
                     ltp.nToken = (int)FO_PICTURE.InstrumentIdentifier;
                     ltp.nTotalTradedVolume = (decimal)FO_PICTURE.TotalQuantityTraded;
                     ltp.nTotalTradedValue = (decimal)FO_PICTURE.TotalTradedValue;
-                    ltp.sLastUpdate = FO_PICTURE.LastTradeTime.ToString("HH:mm:ss");
+                    ltp.sLastUpdate = dtC.AddSeconds(FO_PICTURE.LastTradeTime).ToString("HH:mm:ss");
                     ltp.sIndex = string.Empty;
                     CreateLTPUpdateNode(ltp);
                     nTotalSql++;

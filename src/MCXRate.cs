@@ -216,7 +216,7 @@ namespace LTP
                                             ltp.nToken = (Int32)ltpData.InstrumentIdentifier;
                                             ltp.nTotalTradedVolume = (decimal)ltpData.TotalQuantityTraded;
                                             ltp.nTotalTradedValue = (decimal)ltpData.TotalTradedValue;
-                                            ltp.sLastUpdate = ltpData.LastTradeTime.ToString("HH:mm:ss");
+                                            ltp.sLastUpdate = dt.AddSeconds(ltpData.LastTradeTime).ToString("HH:mm:ss");
                                             ltp.sIndex = string.Empty;
                                             CreateLTPUpdateNode(ltp);
                                             nTotalSql++;

@@ -139,7 +139,7 @@ namespace LTP
                                                                 ltp.nLtp = ((decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].LastTradedPrice) / 100);
                                                                 ltp.nToken = IPAddress.NetworkToHostOrder(ltpData.data[j].Token);
                                                                 ltp.nTotalTradedVolume = (decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].VolumeTradedToday);
-                                                                ltp.nTotalTradedValue = ltp.nTotalTradedVolume * (decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].VolumeTradedToday);
+                                                                ltp.nTotalTradedValue = ltp.nLtp * ltp.nTotalTradedVolume;
                                                                 ltp.sLastUpdate = dt.AddSeconds((double)IPAddress.NetworkToHostOrder(ltpData.data[j].LastTradeTime)).ToString("HH:mm:ss");
                                                                 CreateLTPUpdateNode(ltp);
                                                                 nTotalSql++;

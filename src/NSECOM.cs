@@ -53,56 +53,6 @@ namespace LTP
     }
 
     /// <summary>
-    /// 12 bytes per level.
-    /// </summary>
-    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 2)]
-    public struct NSECOM_MBP_INFORMATION
-    {
-        public int Quantity;
-        public int Price;
-        public short NumberOfOraders;
-        public short BbBuySellFlag;
-    }
-
-    /// <summary>
-    /// Int token, 214 bytes, the same layout as NSECD_MBP_DATA.
-    /// </summary>
-    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 2)]
-    public struct NSECOM_MBP_DATA
-    {
-        public int Token;
-        public short BookType;
-        public short TradingStatus;
-        public int VolumeTradedToday;
-        public int LastTradedPrice;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
-        public byte[] NetChangeIndicator;
-        public int NetPriceChangeFromClosingPrice;
-        public int LastTradeQuantity;
-        public int LastTradeTime;
-        public int AverageTradePrice;
-        public short AuctionNumber;
-        public short AuctionStatus;
-        public short InitiatorType;
-        public int InitiatorPrice;
-        public int InitiatorQuantity;
-        public int AuctionPrice;
-        public int AuctionQuantity;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 10, ArraySubType = UnmanagedType.Struct)]
-        public NSECOM_MBP_INFORMATION[] mbp_info;
-        public short BbTotalBuyFlag;
-        public short BbTotalSellFlag;
-        public long TotalBuyQuantity;
-        public long TotalSellQuantity;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
-        public byte[] buffer3;
-        public int ClosingPrice;
-        public int OpenPrice;
-        public int HighPrice;
-        public int LowPrice;
-    }
-
-    /// <summary>
     /// 48 + 2 + 2 × 214 = 478 bytes.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 2)]
@@ -113,19 +63,6 @@ namespace LTP
         public short NoOfRecord;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2, ArraySubType = UnmanagedType.Struct)]
         public NSECOM_MBP_DATA[] data;
-    }
-
-    /// <summary>
-    /// 18 bytes: 4 + 2 + 4 + 4 + 4.
-    /// </summary>
-    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 2)]
-    public struct NSECOM_MKT_DATA
-    {
-        public int TokenNo;
-        public short MarketType;
-        public int FillPrice;
-        public int FillVolume;
-        public int MarketIndexValue;
     }
 
     /// <summary>
@@ -152,7 +89,7 @@ namespace LTP
     }
 
     /// <summary>
-    /// 48 + 2 + 17 × 18 = 356 bytes.
+    /// 48 + 2 + 17 × 26 = 492 bytes.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 2)]
     internal struct NSECOM_BCAST_TICKER

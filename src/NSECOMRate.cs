@@ -131,7 +131,7 @@ namespace LTP
                                     ltp.nLtp = (decimal)IPAddress.NetworkToHostOrder(OnlyMBP.data[i].LastTradedPrice) / 10000000;
                                     ltp.nToken = IPAddress.NetworkToHostOrder(OnlyMBP.data[i].Token);
                                     ltp.nTotalTradedVolume = (decimal)IPAddress.NetworkToHostOrder(OnlyMBP.data[i].VolumeTradedToday);
-                                    ltp.nTotalTradedValue = ltp.nTotalTradedVolume * (decimal)IPAddress.NetworkToHostOrder(OnlyMBP.data[i].VolumeTradedToday);
+                                    ltp.nTotalTradedValue = ltp.nLtp * ltp.nTotalTradedVolume;
                                     ltp.sLastUpdate = dtC.AddSeconds(IPAddress.NetworkToHostOrder(OnlyMBP.data[i].LastTradeTime)).ToString("HH:mm:ss");
                                     ltp.sIndex = string.Empty;
                                     CreateLTPUpdateNode(ltp);

@@ -98,7 +98,7 @@ namespace LTP
                                                             ltp.nLtp = ((decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].LastTradedPrice) / 100);
                                                             ltp.nToken = IPAddress.NetworkToHostOrder(ltpData.data[j].Token);
                                                             ltp.nTotalTradedVolume = (decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].VolumeTradedToday);
-                                                            ltp.nTotalTradedValue = ltp.nTotalTradedVolume * (decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].VolumeTradedToday);
+                                                            ltp.nTotalTradedValue = ltp.nLtp * ltp.nTotalTradedVolume;
                                                             ltp.sLastUpdate = dt.AddSeconds((double)IPAddress.NetworkToHostOrder(ltpData.data[j].LastTradeTime)).ToString("HH:mm:ss");
                                                             ltp.nDayClose = ((decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].ClosingPrice) / 100);
                                                             ltp.nDayOpen = ((decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].OpenPrice) / 100);

@@ -1,5 +1,4 @@
 using System;
-using BSECM;
 using System.Runtime.InteropServices;
 using System.Net;
 
@@ -193,6 +192,7 @@ namespace LTP
                             if (number == Int16.MaxValue - 1)
                             {
                                 i = count;
+                                break;
                             }
                             if (i == 0)
                             {
@@ -261,6 +261,7 @@ namespace LTP
                             if (number == (-(Int16.MaxValue - 1)))
                             {
                                 i = count;
+                                break;
                             }
 
                             if (i == 0)
