@@ -13,6 +13,7 @@ namespace LTP
         #region Variables
         private Thread _DBThread = null;
         private volatile bool bDBRunning = false;
+        private static readonly Object sync = new Object();
         long nTotalSql = 0;
         #endregion
 
@@ -25,10 +26,16 @@ namespace LTP
             MyLinkList TempList = null;
 
             // Drains the currency LTP queue into Broadcast, tagging each node "BSECD".
-            while (Variables.BSECDDBFront != null)
+            while (true)
             {
-                TempList = Variables.BSECDDBFront;
-                Variables.BSECDDBFront = Variables.BSECDDBFront.link;
+                lock (sync)
+                {
+                    // CreateLTPUpdateNode appends under the same lock, so a node comes either before
+                    // this check and is sent here, or after it and starts a new thread.
+                    if (Variables.BSECDDBFront == null) { bDBRunning = false; break; }
+                    TempList = Variables.BSECDDBFront;
+                    Variables.BSECDDBFront = Variables.BSECDDBFront.link;
+                }
 
                 try
                 {
@@ -39,9 +46,6 @@ namespace LTP
                 }
                 catch (Exception ex) { LogWriter.WriteLog(this, ex); }
             }
-
-            // Cleared after draining so the next appended node starts a new drain thread.
-            bDBRunning = false;
         }
 
         /// <summary>
@@ -52,23 +56,26 @@ namespace LTP
         {
             // Appends to the shared BSECD output queue in arrival order.
             MyLinkList TempList = new MyLinkList(ltp);
-            if (Variables.BSECDDBFront == null)
+            lock (sync)
             {
-                Variables.BSECDDBFront = TempList;
-                Variables.BSECDDBRear = Variables.BSECDDBFront;
-            }
-            else
-            {
-                Variables.BSECDDBRear.link = TempList;
-                Variables.BSECDDBRear = TempList;
-            }
+                if (Variables.BSECDDBFront == null)
+                {
+                    Variables.BSECDDBFront = TempList;
+                    Variables.BSECDDBRear = Variables.BSECDDBFront;
+                }
+                else
+                {
+                    Variables.BSECDDBRear.link = TempList;
+                    Variables.BSECDDBRear = TempList;
+                }
 
-            if (!bDBRunning)
-            {
-                _DBThread = new Thread(UpdateDatabaseEx);
-                // Set before Start so a parallel caller does not start a second drain thread.
-                bDBRunning = true;
-                _DBThread.Start();
+                if (!bDBRunning)
+                {
+                    _DBThread = new Thread(UpdateDatabaseEx);
+                    // Set before Start so a parallel caller does not start a second drain thread.
+                    bDBRunning = true;
+                    _DBThread.Start();
+                }
             }
         }
         #endregion

@@ -14,6 +14,8 @@ namespace LTP
         #region Variables
         private Thread _DBThread = null;
         private volatile bool bDBRunning = false;
+        // Guards both the packet queue, which LTPBroadCastReader fills, and the update queue.
+        internal static readonly Object sync = new Object();
         long nTotalSql = 0;
         #endregion
 
@@ -26,10 +28,16 @@ namespace LTP
             MyLinkList TempList = null;
             
             // Drains equity and index LTP nodes to Broadcast with segment "BSEEQ".
-            while (Variables.BSECMDBFront != null)
+            while (true)
             {
-                TempList = Variables.BSECMDBFront;
-                Variables.BSECMDBFront = Variables.BSECMDBFront.link;
+                lock (sync)
+                {
+                    // CreateLTPUpdateNode appends under the same lock, so a node comes either before
+                    // this check and is sent here, or after it and starts a new thread.
+                    if (Variables.BSECMDBFront == null) { bDBRunning = false; break; }
+                    TempList = Variables.BSECMDBFront;
+                    Variables.BSECMDBFront = Variables.BSECMDBFront.link;
+                }
 
                 try
                 {
@@ -40,9 +48,6 @@ namespace LTP
                 }
                 catch (Exception ex) { LogWriter.WriteLog(this, ex); }
             }
-            
-            // Reset after draining so CreateLTPUpdateNode can start a new drain.
-            bDBRunning = false;
         }
 
         /// <summary>
@@ -53,23 +58,26 @@ namespace LTP
         {
             // Appends to the equity output queue; indices and prices share this queue.
             MyLinkList TempList = new MyLinkList(ltp);
-            if (Variables.BSECMDBFront == null)
+            lock (sync)
             {
-                Variables.BSECMDBFront = TempList;
-                Variables.BSECMDBRear = Variables.BSECMDBFront;
-            }
-            else
-            {
-                Variables.BSECMDBRear.link = TempList;
-                Variables.BSECMDBRear = TempList;
-            }
+                if (Variables.BSECMDBFront == null)
+                {
+                    Variables.BSECMDBFront = TempList;
+                    Variables.BSECMDBRear = Variables.BSECMDBFront;
+                }
+                else
+                {
+                    Variables.BSECMDBRear.link = TempList;
+                    Variables.BSECMDBRear = TempList;
+                }
 
-            if (!bDBRunning)
-            {
-                _DBThread = new Thread(UpdateDatabaseEx);
-                // Set before Start so a concurrent caller cannot start a duplicate drain thread.
-                bDBRunning = true;
-                _DBThread.Start();
+                if (!bDBRunning)
+                {
+                    _DBThread = new Thread(UpdateDatabaseEx);
+                    // Set before Start so a concurrent caller cannot start a duplicate drain thread.
+                    bDBRunning = true;
+                    _DBThread.Start();
+                }
             }
         }
         #endregion
@@ -85,13 +93,20 @@ namespace LTP
 
             try
             {                
-                while (Variables.BSECMFront != null)
+                while (true)
                 {
                     #region Get Data From Queue
-                    TempList = Variables.BSECMFront;
+                    lock (sync)
+                    {
+                        // The reader is not joined to this thread and appends under the same lock:
+                        // a packet comes either before this check and is read here, or after the
+                        // flag is cleared and starts a new thread.
+                        if (Variables.BSECMFront == null) { Variables.bBSECMRunning = false; break; }
+                        TempList = Variables.BSECMFront;
 
-                    Variables.BSECMProcess++;
-                    Variables.BSECMFront = Variables.BSECMFront.link;
+                        Variables.BSECMProcess++;
+                        Variables.BSECMFront = Variables.BSECMFront.link;
+                    }
                     #endregion
     
                     // The first 4 bytes are the message type in network byte order; the parse that
@@ -109,9 +124,9 @@ namespace LTP
                         {
                             for (int count = 0; count < tt.Length; count++)
                             {
-                                // Type 2023 forwards every record without the token/LTP filter
-                                // used for 2020.
-                                CreateLTPUpdateNode(tt[count]);
+                                // Type 2023 records pass the same token/LTP filter as 2020.
+                                if (tt[count].nToken > 0 && tt[count].nToken.ToString().Length == 6 && tt[count].nLtp > 0.00m)
+                                { CreateLTPUpdateNode(tt[count]); }
                                 nTotalSql++;
                             }
                         }
@@ -170,11 +185,13 @@ namespace LTP
                                     // The index ID bytes are decoded as ASCII, and any padding
                                     // bytes stay in the string.
                                     pkt.sIndex = Encoding.ASCII.GetString(theBcastData.IndexID);
-                                    // The integer divisions by 100 drop the paise before the
-                                    // difference is taken. E.g. close 5000000 and value 5050000
-                                    // give 10000/5000000*(50000-50500) = -1, then negated to 1.00
-                                    // (%). A zero close throws DivideByZeroException.
-                                    pkt.nIndexPerChange = -1 * Math.Round((10000 / Convert.ToDecimal(IPAddress.NetworkToHostOrder(theBcastData.IndexClose)) * ((IPAddress.NetworkToHostOrder(theBcastData.IndexClose) / 100) - (IPAddress.NetworkToHostOrder(theBcastData.IndexValue) / 100))), 2);
+                                    // The difference keeps the paise. E.g. close 5000000 and value
+                                    // 5050000 give 10000/5000000*(50000-50500) = -1, then negated
+                                    // to 1.00 (%). A zero close leaves the change at 0.
+                                    if (IPAddress.NetworkToHostOrder(theBcastData.IndexClose) != 0)
+                                    {
+                                        pkt.nIndexPerChange = -1 * Math.Round((10000 / Convert.ToDecimal(IPAddress.NetworkToHostOrder(theBcastData.IndexClose)) * ((IPAddress.NetworkToHostOrder(theBcastData.IndexClose) / 100m) - (IPAddress.NetworkToHostOrder(theBcastData.IndexValue) / 100m))), 2);
+                                    }
                                     pkt.sLastUpdate = String.Empty;
                                     CreateLTPUpdateNode(pkt);
                                     // Moves to the next fixed-size record; the offset is advanced
@@ -220,10 +237,13 @@ namespace LTP
                                     pkt.nTotalTradedValue = 0;
                                     pkt.nTotalTradedVolume = 0;
                                     pkt.sIndex = Encoding.ASCII.GetString(theBcastData.IndexID);
-                                    // Same percent change as 1947: integer-truncated close minus
-                                    // value, scaled by 10000/close and negated, so it is positive
-                                    // when the index rises. A zero close throws.
-                                    pkt.nIndexPerChange = -1 * Math.Round((10000 / Convert.ToDecimal(IPAddress.NetworkToHostOrder(theBcastData.IndexClose)) * ((IPAddress.NetworkToHostOrder(theBcastData.IndexClose) / 100) - (IPAddress.NetworkToHostOrder(theBcastData.IndexValue) / 100))), 2);
+                                    // Same percent change as 1947: close minus value, scaled by
+                                    // 10000/close and negated, so it is positive when the index
+                                    // rises. A zero close leaves it at 0.
+                                    if (IPAddress.NetworkToHostOrder(theBcastData.IndexClose) != 0)
+                                    {
+                                        pkt.nIndexPerChange = -1 * Math.Round((10000 / Convert.ToDecimal(IPAddress.NetworkToHostOrder(theBcastData.IndexClose)) * ((IPAddress.NetworkToHostOrder(theBcastData.IndexClose) / 100m) - (IPAddress.NetworkToHostOrder(theBcastData.IndexValue) / 100m))), 2);
+                                    }
                                     pkt.sLastUpdate = String.Empty;
                                     CreateLTPUpdateNode(pkt);
                                     // Steps by one record size to reach the next index entry.
@@ -237,8 +257,12 @@ namespace LTP
                     #endregion
                 }
             }
-            catch (Exception ex) { LogWriter.WriteLog(this, ex); }
-            finally { Variables.bBSECMRunning = false; }
+            catch (Exception ex)
+            {
+                LogWriter.WriteLog(this, ex);
+                // A packet that throws ends this thread; the next packet starts another.
+                lock (sync) { Variables.bBSECMRunning = false; }
+            }
         }
 
         /// <summary>

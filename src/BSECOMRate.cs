@@ -13,6 +13,7 @@ namespace LTP
         #region Variables
         private Thread _DBThread = null;
         private volatile bool bDBRunning = false;
+        private static readonly Object sync = new Object();
         long nTotalSql = 0;
         #endregion
 
@@ -26,10 +27,16 @@ namespace LTP
             // first.
             MyLinkList TempList = null;
 
-            while (Variables.BSECOMDBFront != null)
+            while (true)
             {
-                TempList = Variables.BSECOMDBFront;
-                Variables.BSECOMDBFront = Variables.BSECOMDBFront.link;
+                lock (sync)
+                {
+                    // CreateLTPUpdateNode appends under the same lock, so a node comes either before
+                    // this check and is sent here, or after it and starts a new thread.
+                    if (Variables.BSECOMDBFront == null) { bDBRunning = false; break; }
+                    TempList = Variables.BSECOMDBFront;
+                    Variables.BSECOMDBFront = Variables.BSECOMDBFront.link;
+                }
 
                 try
                 {
@@ -40,10 +47,6 @@ namespace LTP
                 }
                 catch (Exception ex) { LogWriter.WriteLog(this, ex); }
             }
-
-            // Cleared only after the queue is empty, so the next CreateLTPUpdateNode starts a
-            // fresh drain thread.
-            bDBRunning = false;
         }
 
         /// <summary>
@@ -54,24 +57,27 @@ namespace LTP
         {
             // Appends to the shared BSECOM output queue; the node's link carries queue order.
             MyLinkList TempList = new MyLinkList(ltp);
-            if (Variables.BSECOMDBFront == null)
+            lock (sync)
             {
-                Variables.BSECOMDBFront = TempList;
-                Variables.BSECOMDBRear = Variables.BSECOMDBFront;
-            }
-            else
-            {
-                Variables.BSECOMDBRear.link = TempList;
-                Variables.BSECOMDBRear = TempList;
-            }
+                if (Variables.BSECOMDBFront == null)
+                {
+                    Variables.BSECOMDBFront = TempList;
+                    Variables.BSECOMDBRear = Variables.BSECOMDBFront;
+                }
+                else
+                {
+                    Variables.BSECOMDBRear.link = TempList;
+                    Variables.BSECOMDBRear = TempList;
+                }
 
-            if (!bDBRunning)
-            {
-                _DBThread = new Thread(UpdateDatabaseEx);
-                // The flag is set before Start so a second call cannot start another drain thread
-                // while this one spins up.
-                bDBRunning = true;
-                _DBThread.Start();
+                if (!bDBRunning)
+                {
+                    _DBThread = new Thread(UpdateDatabaseEx);
+                    // The flag is set before Start so a second call cannot start another drain thread
+                    // while this one spins up.
+                    bDBRunning = true;
+                    _DBThread.Start();
+                }
             }
         }
         #endregion

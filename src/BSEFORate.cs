@@ -14,6 +14,7 @@ namespace LTP
         #region Variables
         private Thread _DBThread = null;
         private volatile bool bDBRunning = false;
+        private static readonly Object sync = new Object();
         long nTotalSql = 0;
         #endregion
 
@@ -26,10 +27,16 @@ namespace LTP
             MyLinkList TempList = null;
 
             // Drains derivatives LTP nodes into Broadcast with segment "BSEFO".
-            while (Variables.BSEFODBFront != null)
+            while (true)
             {
-                TempList = Variables.BSEFODBFront;
-                Variables.BSEFODBFront = Variables.BSEFODBFront.link;
+                lock (sync)
+                {
+                    // CreateLTPUpdateNode appends under the same lock, so a node comes either before
+                    // this check and is sent here, or after it and starts a new thread.
+                    if (Variables.BSEFODBFront == null) { bDBRunning = false; break; }
+                    TempList = Variables.BSEFODBFront;
+                    Variables.BSEFODBFront = Variables.BSEFODBFront.link;
+                }
 
                 try
                 {
@@ -40,9 +47,6 @@ namespace LTP
                 }
                 catch (Exception ex) { LogWriter.WriteLog(this, ex); }
             }
-
-            // Cleared only once the queue is empty, so a later append starts a new drain.
-            bDBRunning = false;
         }
 
         /// <summary>
@@ -53,23 +57,26 @@ namespace LTP
         {
             // Appends to the BSEFO output queue; index rows share it with contract prices.
             MyLinkList TempList = new MyLinkList(ltp);
-            if (Variables.BSEFODBFront == null)
+            lock (sync)
             {
-                Variables.BSEFODBFront = TempList;
-                Variables.BSEFODBRear = Variables.BSEFODBFront;
-            }
-            else
-            {
-                Variables.BSEFODBRear.link = TempList;
-                Variables.BSEFODBRear = TempList;
-            }
+                if (Variables.BSEFODBFront == null)
+                {
+                    Variables.BSEFODBFront = TempList;
+                    Variables.BSEFODBRear = Variables.BSEFODBFront;
+                }
+                else
+                {
+                    Variables.BSEFODBRear.link = TempList;
+                    Variables.BSEFODBRear = TempList;
+                }
 
-            if (!bDBRunning)
-            {
-                _DBThread = new Thread(UpdateDatabaseEx);
-                // Set before Start so a second caller sees a drain already running.
-                bDBRunning = true;
-                _DBThread.Start();
+                if (!bDBRunning)
+                {
+                    _DBThread = new Thread(UpdateDatabaseEx);
+                    // Set before Start so a second caller sees a drain already running.
+                    bDBRunning = true;
+                    _DBThread.Start();
+                }
             }
         }
         #endregion
@@ -168,11 +175,13 @@ namespace LTP
                                     pkt.nTotalTradedValue = 0;
                                     pkt.nTotalTradedVolume = 0;
                                     pkt.sIndex = Encoding.ASCII.GetString(theBcastData.IndexID);
-                                    // Percent change with paise truncated by integer division;
-                                    // e.g. close 2000000 and value 1980000 give
-                                    // 10000/2000000*(20000-19800) = 1, negated to -1.00. A zero
-                                    // close throws.
-                                    pkt.nIndexPerChange = -1 * Math.Round((10000 / Convert.ToDecimal(IPAddress.NetworkToHostOrder(theBcastData.IndexClose)) * ((IPAddress.NetworkToHostOrder(theBcastData.IndexClose) / 100) - (IPAddress.NetworkToHostOrder(theBcastData.IndexValue) / 100))), 2);
+                                    // Percent change, paise kept; e.g. close 2000000 and value
+                                    // 1980000 give 10000/2000000*(20000-19800) = 1, negated to
+                                    // -1.00. A zero close leaves it at 0.
+                                    if (IPAddress.NetworkToHostOrder(theBcastData.IndexClose) != 0)
+                                    {
+                                        pkt.nIndexPerChange = -1 * Math.Round((10000 / Convert.ToDecimal(IPAddress.NetworkToHostOrder(theBcastData.IndexClose)) * ((IPAddress.NetworkToHostOrder(theBcastData.IndexClose) / 100m) - (IPAddress.NetworkToHostOrder(theBcastData.IndexValue) / 100m))), 2);
+                                    }
                                     pkt.sLastUpdate = String.Empty;
                                     CreateLTPUpdateNode(pkt);
                                     // The offset moves forward one record size only after the
@@ -219,8 +228,11 @@ namespace LTP
                                     pkt.nTotalTradedVolume = 0;
                                     pkt.sIndex = Encoding.ASCII.GetString(theBcastData.IndexID);
                                     // Same formula as 1947: result is positive when the value is
-                                    // above the close, and a zero close throws.
-                                    pkt.nIndexPerChange = -1 * Math.Round((10000 / Convert.ToDecimal(IPAddress.NetworkToHostOrder(theBcastData.IndexClose)) * ((IPAddress.NetworkToHostOrder(theBcastData.IndexClose) / 100) - (IPAddress.NetworkToHostOrder(theBcastData.IndexValue) / 100))), 2);
+                                    // above the close, and a zero close leaves it at 0.
+                                    if (IPAddress.NetworkToHostOrder(theBcastData.IndexClose) != 0)
+                                    {
+                                        pkt.nIndexPerChange = -1 * Math.Round((10000 / Convert.ToDecimal(IPAddress.NetworkToHostOrder(theBcastData.IndexClose)) * ((IPAddress.NetworkToHostOrder(theBcastData.IndexClose) / 100m) - (IPAddress.NetworkToHostOrder(theBcastData.IndexValue) / 100m))), 2);
+                                    }
                                     pkt.sLastUpdate = String.Empty;
                                     CreateLTPUpdateNode(pkt);
                                     // Steps past this record to the next one.

@@ -7,7 +7,7 @@ namespace LTP
 {
     /// <summary>
     /// Relays queued LTP nodes over one shared UDP socket; the queue is a singly linked list
-    /// guarded by sync on the producer side.
+    /// guarded by sync.
     /// </summary>
     public static class Broadcast
     {
@@ -75,13 +75,18 @@ namespace LTP
             {
                 MyLinkList TempNode = null;
 
-                // Dequeues without the lock; the loop ends when Front is null and the finally
-                // block clears bRunning so the next SendPacket starts a new thread.
-                while (Front != null)
+                // Dequeues under the lock that SendPacket appends under: a packet comes either
+                // before the queue is seen empty and is sent here, or after bRunning is cleared and
+                // starts a new thread.
+                while (true)
                 {
                     #region Reset Node
-                    TempNode = Front;
-                    Front = Front.link;
+                    lock (sync)
+                    {
+                        if (Front == null) { bRunning = false; break; }
+                        TempNode = Front;
+                        Front = Front.link;
+                    }
                     #endregion
                    
                     try
@@ -108,8 +113,10 @@ namespace LTP
             {
                 GC.Collect();
                 LogWriter.WriteLog(ex);
+                // Cleared here only when the loop ends by an exception; after a clean end another
+                // sender may already own the flag.
+                lock (sync) { bRunning = false; }
             }
-            finally { bRunning = false; }
         }
         #endregion
 

@@ -15,6 +15,7 @@ namespace LTP
     {
         private Thread _DBThread = null;
         private volatile bool bDBRunning = false;
+        private static readonly Object sync = new Object();
 
         private long nTotalSql = 0;
         private const long sContBitFlag = 0x80;
@@ -34,10 +35,16 @@ namespace LTP
         {
             MyLinkList ptr;
 
-            while (Variables.DGCXDBFront != null)
+            while (true)
             {
-                ptr = Variables.DGCXDBFront;
-                Variables.DGCXDBFront = Variables.DGCXDBFront.link;
+                lock (sync)
+                {
+                    // CreateLTPUpdateNode appends under the same lock, so a node comes either before
+                    // this check and is sent here, or after it and starts a new thread.
+                    if (Variables.DGCXDBFront == null) { bDBRunning = false; break; }
+                    ptr = Variables.DGCXDBFront;
+                    Variables.DGCXDBFront = Variables.DGCXDBFront.link;
+                }
 
                 try
                 {
@@ -51,10 +58,6 @@ namespace LTP
                     LogWriter.WriteLog(this, ex);
                 }
             }
-
-            // The flag is cleared only after the queue is seen empty, which lets
-            // CreateLTPUpdateNode start a fresh worker for later updates.
-            bDBRunning = false;
         }
 
         /// <summary>
@@ -65,34 +68,37 @@ namespace LTP
         {
             MyLinkList ptrDB = new MyLinkList(ltp);
 
-            if (Variables.DGCXDBFront == null)
+            lock (sync)
             {
-                Variables.DGCXDBFront = ptrDB;
-                Variables.DGCXDBRear = Variables.DGCXDBFront;
-            }
-            else
-            {
-                Variables.DGCXDBRear.link = ptrDB;
-                Variables.DGCXDBRear = ptrDB;
-            }
-
-            // The worker is started only when none is running. bDBRunning is set before Start so
-            // that the next enqueue does not start a second worker. The worker clears the flag
-            // itself once the queue is empty.
-            if (!bDBRunning)
-            {
-                try
+                if (Variables.DGCXDBFront == null)
                 {
-                    _DBThread = null;
-                    System.GC.Collect();
-
-                    _DBThread = new Thread(new ThreadStart(UpdateDatabaseEx));
-                    bDBRunning = true;
-                    _DBThread.Start();
+                    Variables.DGCXDBFront = ptrDB;
+                    Variables.DGCXDBRear = Variables.DGCXDBFront;
                 }
-                catch (Exception ex)
+                else
                 {
-                    LogWriter.WriteLog(this, ex);
+                    Variables.DGCXDBRear.link = ptrDB;
+                    Variables.DGCXDBRear = ptrDB;
+                }
+
+                // The worker is started only when none is running. bDBRunning is set before Start so
+                // that the next enqueue does not start a second worker. The worker clears the flag
+                // itself once the queue is empty.
+                if (!bDBRunning)
+                {
+                    try
+                    {
+                        _DBThread = null;
+                        System.GC.Collect();
+
+                        _DBThread = new Thread(new ThreadStart(UpdateDatabaseEx));
+                        bDBRunning = true;
+                        _DBThread.Start();
+                    }
+                    catch (Exception ex)
+                    {
+                        LogWriter.WriteLog(this, ex);
+                    }
                 }
             }
 
@@ -436,115 +442,115 @@ namespace LTP
                                 if ((vf & 0x01) == 0x01)
                                 {
                                     pmc.COMPRESSION_TYPE = packetptr.data[offset++];
-
-                                    // if compressed values, decompress the data and ask for next market packet
-                                    // else start with the payload.
-                                    if (pmc.COMPRESSION_TYPE == 'Y')
-                                    {
-                                        converteddata = null;
-                                        System.Net.IPAddress.NetworkToHostOrder(BitConverter.ToInt16(decompressedPayload, srcPayloadOffset));
-
-                                        // The payload is copied only when DATA_SIZE is positive
-                                        // and fits in what remains of the packet. This keeps
-                                        // BlockCopy within the packet's bounds.
-                                        if (pmc.DATA_SIZE > 0 && pmc.DATA_SIZE <= packetptr.data.Length - offset)
-                                        {
-                                            converteddata1 = new byte[pmc.DATA_SIZE];
-                                            Buffer.BlockCopy(packetptr.data, offset, converteddata1, 0, pmc.DATA_SIZE);
-                                            DecompressData(converteddata1, out converteddata);
-                                            // Content type 'B' is parsed as a blink packet. Any
-                                            // other content type is treated as tagged text.
-                                            if (pmc.CONTENT_TYPE == 'B')
-                                            {
-                                                blink.blink blinkdata = new blink.blink(converteddata, 0, converteddata.Length, 'B');
-
-
-
-                                                LTPData ltpdata = new LTPData();
-
-
-                                                if (blinkdata.packet != null)
-                                                {
-                                                    try
-                                                    {
-
-
-                                                        // Fields are picked by their position in
-                                                        // blinkdata.packet. Prices, volume and value arrive
-                                                        // as integers scaled by 1,000,000, so 1234500000
-                                                        // becomes 1234.5. A missing index or a field that
-                                                        // cannot be converted throws, and that packet's
-                                                        // update is skipped.
-                                                        ltpdata.nToken = Convert.ToInt32(blinkdata.packet[4].FiledValue);
-                                                        ltpdata.nLtp = Convert.ToDecimal(blinkdata.packet[10].FiledValue) / 1000000;
-                                                        ltpdata.nDayHigh = Convert.ToDecimal(blinkdata.packet[26].FiledValue) / 1000000;
-                                                        ltpdata.nDayLow = Convert.ToDecimal(blinkdata.packet[27].FiledValue) / 1000000;
-                                                        ltpdata.nTotalTradedVolume = Convert.ToDecimal(blinkdata.packet[33].FiledValue) / 1000000;
-                                                        ltpdata.nTotalTradedValue = Convert.ToDecimal(blinkdata.packet[34].FiledValue) / 1000000;
-                                                        ltpdata.sIndex = string.Empty;
-
-
-
-                                                        CreateLTPUpdateNode(ltpdata);
-                                                    }
-                                                    catch (Exception ex)
-                                                    {
-                                                        Console.WriteLine(ex.Message);
-                                                    }
-
-                                                    // The count goes up whenever the packet parsed, even
-                                                    // if the conversion above failed.
-                                                    nTotalSql++;
-                                                }
-
-                                            }
-                                            else
-                                            {
-                                                // The decompressed text is split into a message type
-                                                // and a body. Each "=[" becomes "$", every "]" is
-                                                // removed, and the result is split on "$". pa[0] is
-                                                // the type, and only type "49" is used.
-                                                string[] pa = System.Text.Encoding.ASCII.GetString(converteddata).Replace("=[", "$").Replace("]", "").Split('$');
-                                                if (pa[0] == "49")
-                                                {
-                                                    packet pak = new packet(pa[1].Replace("]", ""));
-
-
-                                                    LTPData ltpdata = new LTPData();
-
-                                                    try
-                                                    {
-
-                                                        // Values are looked up by numeric tag: 5 token, 24
-                                                        // last price, 20 high, 21 low, 22 volume, 23 value.
-                                                        // Each is scaled down by 1,000,000.
-                                                        ltpdata.nToken = Convert.ToInt32(pak.GetstrValue("5"));
-                                                        ltpdata.nLtp = Convert.ToDecimal(pak.GetstrValue("24")) / 1000000;
-                                                        ltpdata.nDayHigh = Convert.ToDecimal(pak.GetstrValue("20")) / 1000000;
-                                                        ltpdata.nDayLow = Convert.ToDecimal(pak.GetstrValue("21")) / 1000000;
-                                                        ltpdata.nTotalTradedVolume = Convert.ToDecimal(pak.GetstrValue("22")) / 1000000;
-                                                        ltpdata.nTotalTradedValue = Convert.ToDecimal(pak.GetstrValue("23")) / 1000000;
-                                                        ltpdata.sIndex = string.Empty;
-
-
-
-                                                        CreateLTPUpdateNode(ltpdata);
-                                                    }
-                                                    catch (Exception ex)
-                                                    {
-                                                        LogWriter.WriteLog(this, ex);
-                                                    }
-
-                                                    nTotalSql++;
-                                                }
-                                            }
-                                        }
-
-                                    }
                                 }
                                 else
                                 {
                                     pmc.COMPRESSION_TYPE = prevpmc.COMPRESSION_TYPE;
+                                }
+
+                                // if compressed values, decompress the data and ask for next market packet
+                                // else start with the payload.
+                                if (pmc.COMPRESSION_TYPE == 'Y')
+                                {
+                                    converteddata = null;
+                                    System.Net.IPAddress.NetworkToHostOrder(BitConverter.ToInt16(decompressedPayload, srcPayloadOffset));
+
+                                    // The payload is copied only when DATA_SIZE is positive
+                                    // and fits in what remains of the packet. This keeps
+                                    // BlockCopy within the packet's bounds.
+                                    if (pmc.DATA_SIZE > 0 && pmc.DATA_SIZE <= packetptr.data.Length - offset)
+                                    {
+                                        converteddata1 = new byte[pmc.DATA_SIZE];
+                                        Buffer.BlockCopy(packetptr.data, offset, converteddata1, 0, pmc.DATA_SIZE);
+                                        DecompressData(converteddata1, out converteddata);
+                                        // Content type 'B' is parsed as a blink packet. Any
+                                        // other content type is treated as tagged text.
+                                        if (pmc.CONTENT_TYPE == 'B')
+                                        {
+                                            blink.blink blinkdata = new blink.blink(converteddata, 0, converteddata.Length, 'B');
+
+
+
+                                            LTPData ltpdata = new LTPData();
+
+
+                                            if (blinkdata.packet != null)
+                                            {
+                                                try
+                                                {
+
+
+                                                    // Fields are picked by their position in
+                                                    // blinkdata.packet. Prices, volume and value arrive
+                                                    // as integers scaled by 1,000,000, so 1234500000
+                                                    // becomes 1234.5. A missing index or a field that
+                                                    // cannot be converted throws, and that packet's
+                                                    // update is skipped.
+                                                    ltpdata.nToken = Convert.ToInt32(blinkdata.packet[4].FiledValue);
+                                                    ltpdata.nLtp = Convert.ToDecimal(blinkdata.packet[10].FiledValue) / 1000000;
+                                                    ltpdata.nDayHigh = Convert.ToDecimal(blinkdata.packet[26].FiledValue) / 1000000;
+                                                    ltpdata.nDayLow = Convert.ToDecimal(blinkdata.packet[27].FiledValue) / 1000000;
+                                                    ltpdata.nTotalTradedVolume = Convert.ToDecimal(blinkdata.packet[33].FiledValue) / 1000000;
+                                                    ltpdata.nTotalTradedValue = Convert.ToDecimal(blinkdata.packet[34].FiledValue) / 1000000;
+                                                    ltpdata.sIndex = string.Empty;
+
+
+
+                                                    CreateLTPUpdateNode(ltpdata);
+                                                }
+                                                catch (Exception ex)
+                                                {
+                                                    LogWriter.WriteLog(this, ex);
+                                                }
+
+                                                // The count goes up whenever the packet parsed, even
+                                                // if the conversion above failed.
+                                                nTotalSql++;
+                                            }
+
+                                        }
+                                        else
+                                        {
+                                            // The decompressed text is split into a message type
+                                            // and a body. Each "=[" becomes "$", every "]" is
+                                            // removed, and the result is split on "$". pa[0] is
+                                            // the type, and only type "49" is used.
+                                            string[] pa = System.Text.Encoding.ASCII.GetString(converteddata).Replace("=[", "$").Replace("]", "").Split('$');
+                                            if (pa[0] == "49")
+                                            {
+                                                packet pak = new packet(pa[1].Replace("]", ""));
+
+
+                                                LTPData ltpdata = new LTPData();
+
+                                                try
+                                                {
+
+                                                    // Values are looked up by numeric tag: 5 token, 24
+                                                    // last price, 20 high, 21 low, 22 volume, 23 value.
+                                                    // Each is scaled down by 1,000,000.
+                                                    ltpdata.nToken = Convert.ToInt32(pak.GetstrValue("5"));
+                                                    ltpdata.nLtp = Convert.ToDecimal(pak.GetstrValue("24")) / 1000000;
+                                                    ltpdata.nDayHigh = Convert.ToDecimal(pak.GetstrValue("20")) / 1000000;
+                                                    ltpdata.nDayLow = Convert.ToDecimal(pak.GetstrValue("21")) / 1000000;
+                                                    ltpdata.nTotalTradedVolume = Convert.ToDecimal(pak.GetstrValue("22")) / 1000000;
+                                                    ltpdata.nTotalTradedValue = Convert.ToDecimal(pak.GetstrValue("23")) / 1000000;
+                                                    ltpdata.sIndex = string.Empty;
+
+
+
+                                                    CreateLTPUpdateNode(ltpdata);
+                                                }
+                                                catch (Exception ex)
+                                                {
+                                                    LogWriter.WriteLog(this, ex);
+                                                }
+
+                                                nTotalSql++;
+                                            }
+                                        }
+                                    }
+
                                 }
 
 

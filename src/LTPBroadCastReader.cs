@@ -231,25 +231,28 @@ namespace LTP
         {
             MyLinkList ptr_object = new MyLinkList(buffer);
 
-            if (Variables.BSECMFront == null)
+            lock (BSECMRate.sync)
             {
-                Variables.BSECMFront = ptr_object;
-                Variables.BSECMRear = Variables.BSECMFront;
-            }
-            else
-            {
-                Variables.BSECMRear.link = ptr_object;
-                Variables.BSECMRear = ptr_object;
-            }
-            Variables.BSECMReceive++;
-            if (!Variables.bBSECMRunning)
-            {
-                Variables.bBSECMRunning = true;
-                Thread thd = new Thread(new ThreadStart(bsecm.BcastDataProcess));
-                // Unlike the other segments, this thread is neither a background thread nor
-                // joined, so the receive loop keeps reading while it runs and the thread can keep
-                // the process alive.
-                thd.Start();
+                if (Variables.BSECMFront == null)
+                {
+                    Variables.BSECMFront = ptr_object;
+                    Variables.BSECMRear = Variables.BSECMFront;
+                }
+                else
+                {
+                    Variables.BSECMRear.link = ptr_object;
+                    Variables.BSECMRear = ptr_object;
+                }
+                Variables.BSECMReceive++;
+                if (!Variables.bBSECMRunning)
+                {
+                    Variables.bBSECMRunning = true;
+                    Thread thd = new Thread(new ThreadStart(bsecm.BcastDataProcess));
+                    // Unlike the other segments, this thread is neither a background thread nor
+                    // joined, so the receive loop keeps reading while it runs and the thread can keep
+                    // the process alive.
+                    thd.Start();
+                }
             }
 
         }

@@ -22,9 +22,8 @@ namespace LTP
         }
         private static string GetLogFileName()
         {
-            // "hh" is the 12-hour clock, so runs started twelve hours apart in the same day map to
-            // the same file and append to it.
-            return GetLogPath() + "\\" + DateTime.Now.ToString("hhmmss") + ".log";
+            // "HH" is the 24-hour clock, so runs started twelve hours apart get files of their own.
+            return GetLogPath() + "\\" + DateTime.Now.ToString("HHmmss") + ".log";
         }
         /// <summary>
         /// This creates the folders as a side effect. It depends on the current directory, which
@@ -58,7 +57,7 @@ namespace LTP
                 FileStream fs = File.Open(vsLogFileName, FileMode.Append, FileAccess.Write);
                 // The sender must not be null. ASCII encoding turns any non-ASCII characters in
                 // messages into '?'.
-                string sLine = DateTime.Now.ToString("dd-MM-yyyy hh:mm:ss") + "            " + sender.ToString() + "                    " + ex.Message + "         " + ex.StackTrace + "\r\n";
+                string sLine = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss") + "            " + sender.ToString() + "                    " + ex.Message + "         " + ex.StackTrace + "\r\n";
                 Byte[] bt = System.Text.Encoding.ASCII.GetBytes(sLine);
                 fs.Write(bt, 0, bt.Length);
                 fs.Close();
@@ -73,7 +72,7 @@ namespace LTP
                     vsLogFileName = GetLogFileName();
                 }
                 FileStream fs = File.Open(vsLogFileName, FileMode.Append, FileAccess.Write);
-                string sLine = DateTime.Now.ToString("dd-MM-yyyy hh:mm:ss") + "                    " + ex.Message + "         " + ex.StackTrace + "\r\n";
+                string sLine = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss") + "                    " + ex.Message + "         " + ex.StackTrace + "\r\n";
                 Byte[] bt = System.Text.Encoding.ASCII.GetBytes(sLine);
                 fs.Write(bt, 0, bt.Length);
                 fs.Close();
@@ -88,7 +87,7 @@ namespace LTP
                     vsLogFileName = GetLogFileName();
                 }
                 FileStream fs = File.Open(vsLogFileName, FileMode.Append, FileAccess.Write);
-                string sLine = DateTime.Now.ToString("dd-MM-yyyy hh:mm:ss") + "                    " + ex + "\r\n";
+                string sLine = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss") + "                    " + ex + "\r\n";
                 Byte[] bt = System.Text.Encoding.ASCII.GetBytes(sLine);
                 fs.Write(bt, 0, bt.Length);
                 fs.Close();

@@ -14,6 +14,7 @@ namespace LTP
     {
         private Thread _DBThread;
         private volatile bool bDBRunning = false;
+        private static readonly Object sync = new Object();
         XceedCompression Xceed;
         private long nTotalSql;
 
@@ -25,10 +26,16 @@ namespace LTP
         private void UpdateDatabaseEx()
         {
             MyLinkList data = null;
-            while (Variables.MCXCDDBFront != null)
+            while (true)
             {
-                data = Variables.MCXCDDBFront;
-                Variables.MCXCDDBFront = Variables.MCXCDDBFront.link;
+                lock (sync)
+                {
+                    // CreateLTPUpdateNode appends under the same lock, so a node comes either before
+                    // this check and is sent here, or after it and starts a new thread.
+                    if (Variables.MCXCDDBFront == null) { bDBRunning = false; break; }
+                    data = Variables.MCXCDDBFront;
+                    Variables.MCXCDDBFront = Variables.MCXCDDBFront.link;
+                }
                 try
                 {
                     data.sSegment = "MCXCD";
@@ -39,7 +46,6 @@ namespace LTP
                     LogWriter.WriteLog(this, ee);
                 }
             }
-            bDBRunning = false;
         }
 
         /// <summary>
@@ -138,21 +144,24 @@ namespace LTP
         private void CreateLTPUpdateNode(LTPData ltp)
         {
             MyLinkList node = new MyLinkList(ltp);
-            if (Variables.MCXCDDBFront == null)
+            lock (sync)
             {
-                Variables.MCXCDDBFront = node;
-                Variables.MCXCDDBRear = Variables.MCXCDDBFront;
-            }
-            else
-            {
-                Variables.MCXCDDBRear.link = node;
-                Variables.MCXCDDBRear = node;
-            }
-            if (!bDBRunning)
-            {
-                _DBThread = new Thread(UpdateDatabaseEx);
-                bDBRunning = true;
-                _DBThread.Start();
+                if (Variables.MCXCDDBFront == null)
+                {
+                    Variables.MCXCDDBFront = node;
+                    Variables.MCXCDDBRear = Variables.MCXCDDBFront;
+                }
+                else
+                {
+                    Variables.MCXCDDBRear.link = node;
+                    Variables.MCXCDDBRear = node;
+                }
+                if (!bDBRunning)
+                {
+                    _DBThread = new Thread(UpdateDatabaseEx);
+                    bDBRunning = true;
+                    _DBThread.Start();
+                }
             }
         }
 

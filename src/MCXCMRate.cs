@@ -14,6 +14,7 @@ namespace LTP
     {
         private Thread _DBThread;
         private volatile bool bDBRunning = false;
+        private static readonly Object sync = new Object();
         XceedCompression Xceed;
         private long nTotalSql;
 
@@ -25,10 +26,16 @@ namespace LTP
         private void UpdateDatabaseEx()
         {
             MyLinkList data = null;
-            while (Variables.MCXCMDBFront != null)
+            while (true)
             {
-                data = Variables.MCXCMDBFront;
-                Variables.MCXCMDBFront = Variables.MCXCMDBFront.link;
+                lock (sync)
+                {
+                    // CreateLTPUpdateNode appends under the same lock, so a node comes either before
+                    // this check and is sent here, or after it and starts a new thread.
+                    if (Variables.MCXCMDBFront == null) { bDBRunning = false; break; }
+                    data = Variables.MCXCMDBFront;
+                    Variables.MCXCMDBFront = Variables.MCXCMDBFront.link;
+                }
                 try
                 {
                     data.sSegment = "MCXCM";
@@ -39,7 +46,6 @@ namespace LTP
                     LogWriter.WriteLog(this, ee);
                 }
             }
-            bDBRunning = false;
         }
 
         /// <summary>
@@ -137,21 +143,24 @@ namespace LTP
         private void CreateLTPUpdateNode(LTPData ltp)
         {
             MyLinkList node = new MyLinkList(ltp);
-            if (Variables.MCXCMDBFront == null)
+            lock (sync)
             {
-                Variables.MCXCMDBFront = node;
-                Variables.MCXCMDBRear = Variables.MCXCMDBFront;
-            }
-            else
-            {
-                Variables.MCXCMDBRear.link = node;
-                Variables.MCXCMDBRear = node;
-            }
-            if (!bDBRunning)
-            {
-                _DBThread = new Thread(UpdateDatabaseEx);
-                bDBRunning = true;
-                _DBThread.Start();
+                if (Variables.MCXCMDBFront == null)
+                {
+                    Variables.MCXCMDBFront = node;
+                    Variables.MCXCMDBRear = Variables.MCXCMDBFront;
+                }
+                else
+                {
+                    Variables.MCXCMDBRear.link = node;
+                    Variables.MCXCMDBRear = node;
+                }
+                if (!bDBRunning)
+                {
+                    _DBThread = new Thread(UpdateDatabaseEx);
+                    bDBRunning = true;
+                    _DBThread.Start();
+                }
             }
         }
 

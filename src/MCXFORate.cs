@@ -15,6 +15,7 @@ namespace LTP
     {
         private Thread _DBThread;
         private volatile bool bDBRunning = false;
+        private static readonly Object sync = new Object();
         XceedCompression Xceed;
         private long nTotalSql;
         /// <summary>
@@ -25,10 +26,16 @@ namespace LTP
         private void UpdateDatabaseEx()
         {
             MyLinkList data = null;
-            while (Variables.MCXFODBFront != null)
+            while (true)
             {
-                data = Variables.MCXFODBFront;
-                Variables.MCXFODBFront = Variables.MCXFODBFront.link;
+                lock (sync)
+                {
+                    // CreateLTPUpdateNode appends under the same lock, so a node comes either before
+                    // this check and is sent here, or after it and starts a new thread.
+                    if (Variables.MCXFODBFront == null) { bDBRunning = false; break; }
+                    data = Variables.MCXFODBFront;
+                    Variables.MCXFODBFront = Variables.MCXFODBFront.link;
+                }
 
                 try
                 {
@@ -40,7 +47,6 @@ namespace LTP
                     LogWriter.WriteLog(this, ee);
                 }
             }
-            bDBRunning = false;
         }
 
         /// <summary>
@@ -138,21 +144,24 @@ namespace LTP
         private void CreateLTPUpdateNode(LTPData ltp)
         {
             MyLinkList node = new MyLinkList(ltp);
-            if (Variables.MCXFODBFront == null)
+            lock (sync)
             {
-                Variables.MCXFODBFront = node;
-                Variables.MCXFODBRear = Variables.MCXFODBFront;
-            }
-            else
-            {
-                Variables.MCXFODBRear.link = node;
-                Variables.MCXFODBRear = node;
-            }
-            if (!bDBRunning)
-            {
-                _DBThread = new Thread(UpdateDatabaseEx);
-                bDBRunning = true;
-                _DBThread.Start();
+                if (Variables.MCXFODBFront == null)
+                {
+                    Variables.MCXFODBFront = node;
+                    Variables.MCXFODBRear = Variables.MCXFODBFront;
+                }
+                else
+                {
+                    Variables.MCXFODBRear.link = node;
+                    Variables.MCXFODBRear = node;
+                }
+                if (!bDBRunning)
+                {
+                    _DBThread = new Thread(UpdateDatabaseEx);
+                    bDBRunning = true;
+                    _DBThread.Start();
+                }
             }
         }
 

@@ -19,6 +19,7 @@ namespace LTP
     {
         Thread _DBThread;
         volatile bool bDBRunning = false;
+        static readonly Object sync = new Object();
         XceedZipLib.XceedCompression Xceed;
         long nTotalSql = 0;
 
@@ -55,10 +56,16 @@ namespace LTP
         private void UpdateDatabaseEx()
         {
             MyLinkList LtpData = null;
-            while (Variables.MCXDBFront != null)
+            while (true)
             {
-                LtpData = Variables.MCXDBFront;
-                Variables.MCXDBFront = Variables.MCXDBFront.link;
+                lock (sync)
+                {
+                    // CreateLTPUpdateNode appends under the same lock, so a node comes either before
+                    // this check and is sent here, or after it and starts a new thread.
+                    if (Variables.MCXDBFront == null) { bDBRunning = false; break; }
+                    LtpData = Variables.MCXDBFront;
+                    Variables.MCXDBFront = Variables.MCXDBFront.link;
+                }
                 try
                 {
                     LtpData.sSegment = "MCX";
@@ -69,7 +76,6 @@ namespace LTP
                     LogWriter.WriteLog(this, ex);
                 }
             }
-            bDBRunning = false;
         }
 
         public void BcastDataProcessNew()
@@ -205,7 +211,7 @@ namespace LTP
                                 {
                                     cUnCompOp = ((byte[])objLTP);
                                     objLTP = RawDeserialize(cUnCompOp, 0, typeof(MCX_BCAST_HEAD));
-                                    if (((MCX_BCAST_HEAD)objLTP).MessageCode == 31038 && cUnCompOp.Length >= Marshal.SizeOf(typeof(MCX_MARKET_PICTURE)))
+                                    if (objLTP != null && ((MCX_BCAST_HEAD)objLTP).MessageCode == 31038 && cUnCompOp.Length >= Marshal.SizeOf(typeof(MCX_MARKET_PICTURE)))
                                     {
                                         objLTP = RawDeserialize(cUnCompOp, 0, typeof(MCX_MARKET_PICTURE));
                                         if (objLTP != null)
@@ -245,22 +251,25 @@ namespace LTP
         private void CreateLTPUpdateNode(LTPData ltp)
         {
             MyLinkList LtpData = new MyLinkList(ltp);
-            if (Variables.MCXDBFront == null)
+            lock (sync)
             {
-                Variables.MCXDBFront = LtpData;
-                Variables.MCXDBRear = Variables.MCXDBFront;
-            }
-            else
-            {
-                Variables.MCXDBRear.link = LtpData;
-                Variables.MCXDBRear = LtpData;
-            }
-            if (bDBRunning == false)
-            {
+                if (Variables.MCXDBFront == null)
+                {
+                    Variables.MCXDBFront = LtpData;
+                    Variables.MCXDBRear = Variables.MCXDBFront;
+                }
+                else
+                {
+                    Variables.MCXDBRear.link = LtpData;
+                    Variables.MCXDBRear = LtpData;
+                }
+                if (bDBRunning == false)
+                {
 
-                _DBThread = new Thread(new ThreadStart(UpdateDatabaseEx));
-                bDBRunning = true;
-                _DBThread.Start();
+                    _DBThread = new Thread(new ThreadStart(UpdateDatabaseEx));
+                    bDBRunning = true;
+                    _DBThread.Start();
+                }
             }
         }
 

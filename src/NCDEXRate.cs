@@ -21,6 +21,7 @@ namespace LTP
     {
         Thread _DBThread;
         volatile bool bDBRunning = false;
+        static readonly Object sync = new Object();
         long nTotalSql = 0;
         List<string> ls;
 
@@ -49,10 +50,16 @@ namespace LTP
         private void UpdateDatabaseEx()
         {
             MyLinkList LtpData = null;
-            while (Variables.NCDEXDBFront != null)
+            while (true)
             {
-                LtpData = Variables.NCDEXDBFront;
-                Variables.NCDEXDBFront = Variables.NCDEXDBFront.link;
+                lock (sync)
+                {
+                    // CreateLTPUpdateNode appends under the same lock, so a node comes either before
+                    // this check and is sent here, or after it and starts a new thread.
+                    if (Variables.NCDEXDBFront == null) { bDBRunning = false; break; }
+                    LtpData = Variables.NCDEXDBFront;
+                    Variables.NCDEXDBFront = Variables.NCDEXDBFront.link;
+                }
                 try
                 {
                     LtpData.sSegment = "NCDEX";
@@ -63,7 +70,6 @@ namespace LTP
                     LogWriter.WriteLog(this, ex);
                 }
             }
-            bDBRunning = false;
         }
 
         public void BcastDataProcess()
@@ -246,7 +252,7 @@ namespace LTP
                                         }
                                         nTotalSql++;
                                     }
-                                    LogWriter.WriteLog(temp.Values[1].ToString() + " " + temp.Values[2].ToString() + " " + temp.Values[3].ToString() + " " + temp.Values[4].ToString() + " " + temp.Values[5].ToString());
+                                    LogWriter.WriteLog(temp.Values[1].ToString() + " " + temp.Values[2].ToString() + " " + temp.Values[3].ToString() + " " + temp.Values[4].ToString() + " " + temp.Values[5]);
                                 }
                             }
                         }
@@ -272,22 +278,25 @@ namespace LTP
         private void CreateLTPUpdateNode(LTPData ltp)
         {
             MyLinkList LtpData = new MyLinkList(ltp);
-            if (Variables.NCDEXDBFront == null)
+            lock (sync)
             {
-                Variables.NCDEXDBFront = LtpData;
-                Variables.NCDEXDBRear = Variables.NCDEXDBFront;
-            }
-            else
-            {
-                Variables.NCDEXDBRear.link = LtpData;
-                Variables.NCDEXDBRear = LtpData;
-            }
-            if (bDBRunning == false)
-            {
+                if (Variables.NCDEXDBFront == null)
+                {
+                    Variables.NCDEXDBFront = LtpData;
+                    Variables.NCDEXDBRear = Variables.NCDEXDBFront;
+                }
+                else
+                {
+                    Variables.NCDEXDBRear.link = LtpData;
+                    Variables.NCDEXDBRear = LtpData;
+                }
+                if (bDBRunning == false)
+                {
 
-                _DBThread = new Thread(new ThreadStart(UpdateDatabaseEx));
-                bDBRunning = true;
-                _DBThread.Start();
+                    _DBThread = new Thread(new ThreadStart(UpdateDatabaseEx));
+                    bDBRunning = true;
+                    _DBThread.Start();
+                }
             }
         }
 

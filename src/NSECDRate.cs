@@ -15,6 +15,7 @@ namespace LTP
     {
         private Thread _DBThread;
         private volatile bool bDBRunning = false;
+        private static readonly Object sync = new Object();
         private long nTotalSql;
 
         /// <summary>
@@ -25,10 +26,16 @@ namespace LTP
         private void UpdateDatabaseEx()
         {
             MyLinkList data = null;
-            while (Variables.NSECDDBFront != null)
+            while (true)
             {
-                data = Variables.NSECDDBFront;
-                Variables.NSECDDBFront = Variables.NSECDDBFront.link;
+                lock (sync)
+                {
+                    // CreateLTPUpdateNode appends under the same lock, so a node comes either before
+                    // this check and is sent here, or after it and starts a new thread.
+                    if (Variables.NSECDDBFront == null) { bDBRunning = false; break; }
+                    data = Variables.NSECDDBFront;
+                    Variables.NSECDDBFront = Variables.NSECDDBFront.link;
+                }
                 try
                 {
                     data.sSegment = "NSECD";
@@ -39,7 +46,6 @@ namespace LTP
                     LogWriter.WriteLog(this, ee);
                 }
             }
-            bDBRunning = false;
         }
 
         /// <summary>
@@ -102,8 +108,8 @@ namespace LTP
                             // A length of zero means the data after the prefix is used as it is,
                             // without decompression. Setting kkk to 2 ends the loop after this
                             // message.
-                            _RawData = new byte[(_Databack.Length - 2)];
-                            Buffer.BlockCopy(_Databack, 2, _RawData, 0, _RawData.Length - 2);
+                            _RawData = new byte[(_Databack.Length - ibuffOffset - 2)];
+                            Buffer.BlockCopy(_Databack, ibuffOffset + 2, _RawData, 0, _RawData.Length);
                             kkk = 2;
                         }
 
@@ -182,29 +188,32 @@ namespace LTP
         private void CreateLTPUpdateNode(LTPData ltp)
         {
             MyLinkList node = new MyLinkList(ltp);
-            if (Variables.NSECDDBFront == null)
+            lock (sync)
             {
-                Variables.NSECDDBFront = node;
-                Variables.NSECDDBRear = Variables.NSECDDBFront;
-            }
-            else
-            {
-                Variables.NSECDDBRear.link = node;
-                Variables.NSECDDBRear = node;
-            }
-            if (!bDBRunning)
-            {
-                try
+                if (Variables.NSECDDBFront == null)
                 {
-                    _DBThread = null;
-                    GC.Collect();
-                    _DBThread = new Thread(UpdateDatabaseEx);
-                    bDBRunning = true;
-                    _DBThread.Start();
+                    Variables.NSECDDBFront = node;
+                    Variables.NSECDDBRear = Variables.NSECDDBFront;
                 }
-                catch (Exception ee)
+                else
                 {
-                    LogWriter.WriteLog(this, ee);
+                    Variables.NSECDDBRear.link = node;
+                    Variables.NSECDDBRear = node;
+                }
+                if (!bDBRunning)
+                {
+                    try
+                    {
+                        _DBThread = null;
+                        GC.Collect();
+                        _DBThread = new Thread(UpdateDatabaseEx);
+                        bDBRunning = true;
+                        _DBThread.Start();
+                    }
+                    catch (Exception ee)
+                    {
+                        LogWriter.WriteLog(this, ee);
+                    }
                 }
             }
         }

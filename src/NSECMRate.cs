@@ -15,15 +15,22 @@ namespace LTP
     {
         Thread _DBThread;
         volatile bool bDBRunning = false;
+        static readonly Object sync = new Object();
         long nTotalSql = 0;
 
         private void UpdateDatabaseEx()
         {
             MyLinkList LtpData = null;
-            while (Variables.NSECMDBFront != null)
+            while (true)
             {
-                LtpData = Variables.NSECMDBFront;
-                Variables.NSECMDBFront = Variables.NSECMDBFront.link;
+                lock (sync)
+                {
+                    // CreateLTPUpdateNode appends under the same lock, so a node comes either before
+                    // this check and is sent here, or after it and starts a new thread.
+                    if (Variables.NSECMDBFront == null) { bDBRunning = false; break; }
+                    LtpData = Variables.NSECMDBFront;
+                    Variables.NSECMDBFront = Variables.NSECMDBFront.link;
+                }
                 try
                 {
                     LtpData.sSegment = "NSEEQ";
@@ -34,7 +41,6 @@ namespace LTP
                     LogWriter.WriteLog(this, ex);
                 }
             }
-            bDBRunning = false;
         }
 
         public void BcastDataProcess()
@@ -80,8 +86,8 @@ namespace LTP
                         {
                             // A length of 0: the rest of the packet is not compressed, and no
                             // message follows it.
-                            cComp = new byte[dnrPacket.cCompData.Length - 2];
-                            Buffer.BlockCopy(dnrPacket.cCompData, (nMovetrack + 2), cComp, 0, dnrPacket.cCompData.Length - 2);
+                            cComp = new byte[dnrPacket.cCompData.Length - nMovetrack - 2];
+                            Buffer.BlockCopy(dnrPacket.cCompData, (nMovetrack + 2), cComp, 0, cComp.Length);
                             i = 2;
                         }
 
@@ -158,21 +164,24 @@ namespace LTP
         private void CreateLTPUpdateNode(LTPData ltp)
         {
             MyLinkList LtpData = new MyLinkList(ltp);
-            if (Variables.NSECMDBFront == null)
+            lock (sync)
             {
-                Variables.NSECMDBFront = LtpData;
-                Variables.NSECMDBRear = Variables.NSECMDBFront;
-            }
-            else
-            {
-                Variables.NSECMDBRear.link = LtpData;
-                Variables.NSECMDBRear = LtpData;
-            }
-            if (bDBRunning == false)
-            {
-                _DBThread = new Thread(new ThreadStart(UpdateDatabaseEx));
-                bDBRunning = true;
-                _DBThread.Start();
+                if (Variables.NSECMDBFront == null)
+                {
+                    Variables.NSECMDBFront = LtpData;
+                    Variables.NSECMDBRear = Variables.NSECMDBFront;
+                }
+                else
+                {
+                    Variables.NSECMDBRear.link = LtpData;
+                    Variables.NSECMDBRear = LtpData;
+                }
+                if (bDBRunning == false)
+                {
+                    _DBThread = new Thread(new ThreadStart(UpdateDatabaseEx));
+                    bDBRunning = true;
+                    _DBThread.Start();
+                }
             }
         }
     }

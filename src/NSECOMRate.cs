@@ -15,6 +15,7 @@ namespace LTP
     {
         private Thread _DBThread;
         private volatile bool bDBRunning = false;
+        private static readonly Object sync = new Object();
         private long nTotalSql;
 
         /// <summary>
@@ -25,10 +26,16 @@ namespace LTP
         private void UpdateDatabaseEx()
         {
             MyLinkList data = null;
-            while (Variables.NSECOMDBFront != null)
+            while (true)
             {
-                data = Variables.NSECOMDBFront;
-                Variables.NSECOMDBFront = Variables.NSECOMDBFront.link;
+                lock (sync)
+                {
+                    // CreateLTPUpdateNode appends under the same lock, so a node comes either before
+                    // this check and is sent here, or after it and starts a new thread.
+                    if (Variables.NSECOMDBFront == null) { bDBRunning = false; break; }
+                    data = Variables.NSECOMDBFront;
+                    Variables.NSECOMDBFront = Variables.NSECOMDBFront.link;
+                }
                 try
                 {
                     data.sSegment = "NSECOM";
@@ -39,7 +46,6 @@ namespace LTP
                     LogWriter.WriteLog(this, ee);
                 }
             }
-            bDBRunning = false;
         }
 
         /// <summary>
@@ -103,8 +109,8 @@ namespace LTP
                             // A length of zero means the data after the prefix is used as it is,
                             // without decompression. Setting kkk to 2 ends the loop after this
                             // message.
-                            _RawData = new byte[(_Databack.Length - 2)];
-                            Buffer.BlockCopy(_Databack, 2, _RawData, 0, _RawData.Length - 2);
+                            _RawData = new byte[(_Databack.Length - ibuffOffset - 2)];
+                            Buffer.BlockCopy(_Databack, ibuffOffset + 2, _RawData, 0, _RawData.Length);
                             kkk = 2;
                         }
 
@@ -183,29 +189,32 @@ namespace LTP
         private void CreateLTPUpdateNode(LTPData ltp)
         {
             MyLinkList node = new MyLinkList(ltp);
-            if (Variables.NSECOMDBFront == null)
+            lock (sync)
             {
-                Variables.NSECOMDBFront = node;
-                Variables.NSECOMDBRear = Variables.NSECOMDBFront;
-            }
-            else
-            {
-                Variables.NSECOMDBRear.link = node;
-                Variables.NSECOMDBRear = node;
-            }
-            if (!bDBRunning)
-            {
-                try
+                if (Variables.NSECOMDBFront == null)
                 {
-                    _DBThread = null;
-                    GC.Collect();
-                    _DBThread = new Thread(UpdateDatabaseEx);
-                    bDBRunning = true;
-                    _DBThread.Start();
+                    Variables.NSECOMDBFront = node;
+                    Variables.NSECOMDBRear = Variables.NSECOMDBFront;
                 }
-                catch (Exception ee)
+                else
                 {
-                    LogWriter.WriteLog(this, ee);
+                    Variables.NSECOMDBRear.link = node;
+                    Variables.NSECOMDBRear = node;
+                }
+                if (!bDBRunning)
+                {
+                    try
+                    {
+                        _DBThread = null;
+                        GC.Collect();
+                        _DBThread = new Thread(UpdateDatabaseEx);
+                        bDBRunning = true;
+                        _DBThread.Start();
+                    }
+                    catch (Exception ee)
+                    {
+                        LogWriter.WriteLog(this, ee);
+                    }
                 }
             }
         }

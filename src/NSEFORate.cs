@@ -11,15 +11,22 @@ namespace LTP
     {
         Thread _DBThread;
         volatile bool bDBRunning = false;
+        static readonly Object sync = new Object();
         long nTotalSql = 0;
 
         private void UpdateDatabaseEx()
         {
             MyLinkList LtpData = null;
-            while (Variables.NSEFODBFront != null)
+            while (true)
             {
-                LtpData = Variables.NSEFODBFront;
-                Variables.NSEFODBFront = Variables.NSEFODBFront.link;
+                lock (sync)
+                {
+                    // CreateLTPUpdateNode appends under the same lock, so a node comes either before
+                    // this check and is sent here, or after it and starts a new thread.
+                    if (Variables.NSEFODBFront == null) { bDBRunning = false; break; }
+                    LtpData = Variables.NSEFODBFront;
+                    Variables.NSEFODBFront = Variables.NSEFODBFront.link;
+                }
                 try
                 {
                     LtpData.sSegment = "NSEFO";
@@ -30,7 +37,6 @@ namespace LTP
                     LogWriter.WriteLog(this, ex);
                 }
             }
-            bDBRunning = false;
         }
 
         public void BcastDataProcess()
@@ -78,8 +84,8 @@ namespace LTP
                                         }
                                         else
                                         {
-                                            cComp = new byte[dnrPacket.cCompData.Length - 2];
-                                            Buffer.BlockCopy(dnrPacket.cCompData, (nMovetrack + 2), cComp, 0, dnrPacket.cCompData.Length - 2);
+                                            cComp = new byte[dnrPacket.cCompData.Length - nMovetrack - 2];
+                                            Buffer.BlockCopy(dnrPacket.cCompData, (nMovetrack + 2), cComp, 0, cComp.Length);
                                         i = 2;
                                         }
 
@@ -174,28 +180,31 @@ namespace LTP
         private void CreateLTPUpdateNode(LTPData ltp)
         {
             MyLinkList LtpData = new MyLinkList(ltp);
-            if (Variables.NSEFODBFront == null)
+            lock (sync)
             {
-                Variables.NSEFODBFront = LtpData;
-                Variables.NSEFODBRear = Variables.NSEFODBFront;
-            }
-            else
-            {
-                Variables.NSEFODBRear.link = LtpData;
-                Variables.NSEFODBRear = LtpData;
-            }
-            if (bDBRunning == false)
-            {
-                try
+                if (Variables.NSEFODBFront == null)
                 {
-                    _DBThread = null;
-                    GC.Collect();
-                    _DBThread = new Thread(new ThreadStart(UpdateDatabaseEx));
-                    bDBRunning = true;
-                    _DBThread.Start();
+                    Variables.NSEFODBFront = LtpData;
+                    Variables.NSEFODBRear = Variables.NSEFODBFront;
                 }
-                catch (Exception ex)
-                { LogWriter.WriteLog(this, ex); }
+                else
+                {
+                    Variables.NSEFODBRear.link = LtpData;
+                    Variables.NSEFODBRear = LtpData;
+                }
+                if (bDBRunning == false)
+                {
+                    try
+                    {
+                        _DBThread = null;
+                        GC.Collect();
+                        _DBThread = new Thread(new ThreadStart(UpdateDatabaseEx));
+                        bDBRunning = true;
+                        _DBThread.Start();
+                    }
+                    catch (Exception ex)
+                    { LogWriter.WriteLog(this, ex); }
+                }
             }
         }
 

@@ -609,7 +609,7 @@ namespace LTP
                                     case 3:
                                         if (changeflag == false)
                                         {
-                                            bsecmMarketPic.bestb[i].Filler3 = bsecmMarketPic.bestb[i - 1].NoOfBid2 + number;
+                                            bsecmMarketPic.bestb[i].Filler3 = bsecmMarketPic.bestb[i - 1].Filler3 + number;
                                         }
                                         else
                                         {

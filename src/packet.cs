@@ -27,11 +27,11 @@ namespace LTP
             // Linear scan; if a field is duplicated, the first match wins.
             foreach (string val in pktarray)
             {
-                string[] strarr = val.Split('=');
+                string[] strarr = val.Split(new char[] { '=' }, 2);
                 if (strarr[0] == Fieldid)
                 {
                     // A matching token with no '=' makes this index throw
-                    // IndexOutOfRangeException, and text after a second '=' is dropped.
+                    // IndexOutOfRangeException; a later '=' stays in the value.
                     return strarr[1];
                 }
             }

@@ -244,7 +244,7 @@ namespace blink
                           // get the 7 least significant bits of inByte
                     {
                         // In the one-byte form, the low 7 bits are the value. For example, 0x05
-                        // gives 5.
+                        // gives 5, and 0x7F gives -1.
                         inByte &= 0x7F;
 
                         // if bit six is set, then we have a signed integer
@@ -252,7 +252,7 @@ namespace blink
                         if ((inByte & (long)0x40) != 0x0)
                             inByte |= 0x80;
 
-                        return inByte;
+                        return (sbyte)inByte;
                     }
             }
         }

@@ -41,9 +41,10 @@ namespace LTP.Tests
         [Fact]
         public void BseEq2023RecordAfterOneWhoseLevelsEndWithTheMarkerIsReadInPlace()
         {
-            // One bid level, then the end-of-book marker 32766; two offer levels.
+            // One bid level, then the end-of-book marker 32766; two offer levels. The last record,
+            // with no trade price, is dropped as in 2020.
             byte[] levels = new byte[20].Put(6, 32766, 2);
-            byte[] packet = Packet2023(Record2023(500100, 10000), Feed.Concat(Record2023(500200, 20000, 2), levels), Record2023(500300, 30000));
+            byte[] packet = Packet2023(Record2023(500100, 10000), Feed.Concat(Record2023(500200, 20000, 2), levels), Record2023(500300, 30000), Record2023(500400, 0));
 
             var got = Feed.Relay("BSEEQ", 3, packet);
 
@@ -81,17 +82,21 @@ namespace LTP.Tests
         }
 
         [Fact]
-        public void BseFoRelays2011IndexRows()
+        public void BseFoRelays1947And2011IndexRowsWithThePaiseOfTheChange()
         {
-            // 28-byte header with the count at 26; 40-byte rows: close at 16, value at 20, id at 24.
-            byte[] header = new byte[28].Put(0, 2011).Put(26, 1, 2);
-            byte[] row = new byte[40].Put(16, 2000000).Put(20, 1980000).Put(24, "BSEFO1");
+            // 1947: 16-byte header with the count at 6, 32-byte rows; 2011: 28-byte header with the
+            // count at 26, 40-byte rows. Rows: close at 16, value at 20, id at 24.
+            byte[] index1947 = Feed.Concat(new byte[16].Put(0, 1947).Put(6, 1, 2), new byte[32].Put(16, 10050).Put(20, 10000).Put(24, "BSEFO0"));
+            byte[] index2011 = Feed.Concat(new byte[28].Put(0, 2011).Put(26, 1, 2), new byte[40].Put(16, 20075).Put(20, 20000).Put(24, "BSEFO1"));
 
-            var got = Feed.Relay("BSEFO", 1, Feed.Concat(header, row));
+            var got = Feed.Relay("BSEFO", 2, index1947, index2011);
 
-            Assert.Single(got);
-            Feed.Update(got[0], "BSEFO", 0, 19800m);
-            Assert.Equal("BSEFO1", got[0].GetstrValue("sIndex"));
+            Assert.Equal(2, got.Count);
+            Feed.Update(got[0], "BSEFO", 0, 100m);
+            Assert.Equal(-0.50m, Feed.Dec(got[0], "nIndexPerChange"));
+            Feed.Update(got[1], "BSEFO", 0, 200m);
+            Assert.Equal("BSEFO1", got[1].GetstrValue("sIndex"));
+            Assert.Equal(-0.37m, Feed.Dec(got[1], "nIndexPerChange"));
         }
 
         [Fact]

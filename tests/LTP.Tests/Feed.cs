@@ -27,6 +27,8 @@ namespace LTP.Tests
 
         static Feed()
         {
+            // Room for a burst of relayed updates that the test has not read yet.
+            terminal.Client.ReceiveBufferSize = 1 << 22;
             Broadcast.StartServer("127.0.0.1", TerminalPort, TerminalPort + 1);
         }
 

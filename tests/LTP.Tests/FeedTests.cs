@@ -103,16 +103,18 @@ namespace LTP.Tests
         }
 
         [Fact]
-        public void DgcxBlinkPacketAndOneThatLeavesOutUnchangedHeaderFieldsBothRelay()
+        public void DgcxBlinkPacketAndOnesThatLeaveOutUnchangedHeaderFieldsAllRelay()
         {
             byte[] payload = Blink(new Dictionary<int, long> { { 4, 777 }, { 10, 2450750000 }, { 26, 2460000000 }, { 27, 2440000000 }, { 33, 1000000000 }, { 34, 2450750000000 } });
-            // Session (1 byte), data size (2 bytes), content 'B', compression 'Y'; then compression alone.
+            // Session (1 byte), data size (2 bytes), content 'B', compression 'Y'; then compression
+            // alone; then no header field at all.
             byte[] full = Xb(0x93, 0x01, new byte[] { 1 }, new byte[2].Put(0, payload.Length, 2), Encoding.ASCII.GetBytes("BY"), payload);
             byte[] compact = Xb(0x01, 0x00, Encoding.ASCII.GetBytes("Y"), payload);
+            byte[] bare = Xb(0x00, 0x00, payload);
 
-            var got = Feed.Relay("DGCX", 2, full, compact);
+            var got = Feed.Relay("DGCX", 3, full, compact, bare);
 
-            Assert.Equal(2, got.Count);
+            Assert.Equal(3, got.Count);
             foreach (packet p in got)
             {
                 Feed.Update(p, "DGCX", 777, 2450.75m);
@@ -120,6 +122,18 @@ namespace LTP.Tests
                 Assert.Equal(1000m, Feed.Dec(p, "nTotalTradedVolume"));
                 Assert.Equal(2450750m, Feed.Dec(p, "nTotalTradedValue"));
             }
+        }
+
+        [Fact]
+        public void BlinkReadsAOneByteIntegerWithBitSixSetAsNegative()
+        {
+            // Length, type '1', field 0 as 0x7F and field 1 as 0x3F, then fields 2 to 40 as 0.
+            byte[] m = new byte[] { 0, 49, 0x7F, 0x3F }.Concat(new byte[39]).ToArray();
+
+            blink.blink b = new blink.blink(m, 0, m.Length, 'B');
+
+            Assert.Equal("-1", b.packet[0].FiledValue);
+            Assert.Equal("63", b.packet[1].FiledValue);
         }
 
         [Fact]

@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace LTP.Tests
@@ -69,6 +72,37 @@ namespace LTP.Tests
             Feed.Update(got[0], "NSEFO", 1001, 123.45m);
             Assert.Equal("10:15:00", got[0].GetstrValue("sLastUpdate"));
             Feed.Update(got[1], "NSEFO", 1002, 7m);
+        }
+
+        [Fact]
+        public void EveryUpdateOfFourBusySegmentsIsRelayedOnce()
+        {
+            // Each decoder appends while its sender takes the last update, and the four senders
+            // hand on to Broadcast at once; a queue that loses or strands a node falls short.
+            string[] segments = { "BSEEQ", "BSEFO", "BSECD", "BSECOM" };
+            byte[] packet = BseTests.Packet2020(Enumerable.Range(0, 10).Select(i => BseTests.Record2020(500000 + i, 1000 + i, 1)).ToArray());
+            Feed.Receive(0, 100);
+            List<LTPBroadCastReader> readers = new List<LTPBroadCastReader>();
+            foreach (string segment in segments)
+            {
+                int port;
+                readers.Add(Feed.Start(segment, out port));
+                new Thread(() =>
+                {
+                    using (UdpClient sender = new UdpClient())
+                    {
+                        for (int n = 0; n < 200; n++) { sender.Send(packet, packet.Length, "127.0.0.1", port); Thread.Sleep(4); }
+                    }
+                }).Start();
+            }
+
+            var got = Feed.Receive(8000, 1000);
+            readers.ForEach(r => r.Stop());
+
+            foreach (string segment in segments)
+            {
+                Assert.Equal(2000, got.Count(p => p.GetstrValue("sSegment") == segment));
+            }
         }
 
         [Fact]
