@@ -30,13 +30,13 @@ namespace blink
             // stops before this index and throws if it would pass it.
             this.mPositionEnd = plength;
             long msglen = 0;
-            // Each call to MessageType advances mPosition. The value read here is held in msglen,
+            // Each call to decodeInteger advances mPosition. The value read here is held in msglen,
             // and the check below reads the next integer.
-            msglen = MessageType();
+            msglen = decodeInteger();
 
             // The decoded long is compared with the character code of '1', which is 49. When it
             // does not match, message stays null.
-            if (MessageType() == '1')
+            if (decodeInteger() == '1')
             {
                 // LoadDict fills the field table once per instance. A second call returns without
                 // changes.
@@ -49,7 +49,7 @@ namespace blink
                     {
                         // An INT field is stored as the decimal text of the decoded long. For
                         // example, a single byte 0x05 gives "5".
-                        packet[i].FiledValue = MessageType().ToString();
+                        packet[i].FiledValue = decodeInteger().ToString();
                         // Every pair gets a leading "|". For example, the first two fields give
                         // "|0=5|1=1200".
                         message = message + "|" + packet[i].Fieldid + "=" + packet[i].FiledValue;
@@ -65,13 +65,13 @@ namespace blink
         }
         
         /// <summary>
-        /// Reads one integer with MessageType and uses it as a length. It throws if the value does
+        /// Reads one integer with decodeInteger and uses it as a length. It throws if the value does
         /// not fit in an int, if it is negative, or if it is zero while pZeroIsAllowed is false.
         /// </summary>
-        protected internal int getLengthOfLengthDelimitedField(InnerEnum pProtocolConstruct, bool pZeroIsAllowed)
+        protected internal int getLengthOfLengthDelimitedField(ProtocolConstruct pProtocolConstruct, bool pZeroIsAllowed)
         {
             // get length from next to bytes with stop bit encoding
-                long length64 = MessageType();
+                long length64 = decodeInteger();
 
             // The cast drops the high bits. The comparison below catches any value that changed in
             // the cast.
@@ -99,13 +99,13 @@ namespace blink
         public String decodeFieldString()
         {
             // get length of the string
-            int length = getLengthOfLengthDelimitedField(InnerEnum.FIELD_LENGTH_DELIMITED, true);
+            int length = getLengthOfLengthDelimitedField(ProtocolConstruct.FIELD_LENGTH_DELIMITED, true);
             // This is the index just past the string's last byte, not the start of the message.
             int messageBeginning = mPosition + length;
 
             // check for end of array
             if (messageBeginning > mPositionEnd)
-                throw new Exception("Index out of bounds when applying length (=" + length + ") of " + InnerEnum.FIELD_STRING_TYPE + ".");
+                throw new Exception("Index out of bounds when applying length (=" + length + ") of " + ProtocolConstruct.FIELD_STRING_TYPE + ".");
 
             // create character output string with concatenation of all input character into char array
             char[] outputString = new char[length];
@@ -113,15 +113,12 @@ namespace blink
 
             for (int i = mPosition; i < messageBeginning; ++i)
             {
-                char value = (Char)mBytes[i];
-
-                outputString[outputStringCharPosition++] = value;
+                outputString[outputStringCharPosition++] = (char)mBytes[i];
             }
             // The position moves past the string only after all of its bytes are copied.
             mPosition += length;
-            string returnString = new string(outputString, 0, outputStringCharPosition);
 
-            return returnString;
+            return new string(outputString, 0, outputStringCharPosition);
         }
 
         /// <summary>
@@ -129,7 +126,7 @@ namespace blink
         /// 10 means a two-byte value, 11 means a byte count follows, and anything else means a
         /// one-byte value. Reading past mPositionEnd throws.
         /// </summary>
-        private long MessageType()
+        private long decodeInteger()
         {
             
             if (mPosition >= mPositionEnd)
@@ -249,7 +246,7 @@ namespace blink
 
                         // if bit six is set, then we have a signed integer
                         // extend the signed-bit
-                        if ((inByte & (long)0x40) != 0x0)
+                        if ((inByte & 0x40) != 0x0)
                             inByte |= 0x80;
 
                         return (sbyte)inByte;
@@ -278,10 +275,7 @@ namespace blink
             }
 
             // get length of the string        
-            long stop32BitResult;
-            stop32BitResult = MessageType();
-
-            int length = (int)stop32BitResult;
+            int length = (int)decodeInteger();
 
 
             // set offset of the 8-bit-encoded integer

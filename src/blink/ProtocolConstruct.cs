@@ -4,7 +4,7 @@ namespace blink
     /// Order sets each member's underlying value, 0 to 10; inserting a member renumbers all after
     /// it.
     /// </summary>
-    public enum InnerEnum
+    public enum ProtocolConstruct
     {
         MESSAGE_LENGTH,
         MESSAGE_ID,
