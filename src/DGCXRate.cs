@@ -307,10 +307,8 @@ namespace LTP
             // The method drains the shared DGCXFront queue one packet at a time. Each packet is
             // removed from the front before it is parsed, so a packet that throws is logged and
             // dropped rather than retried.
-            byte[] decompressedPayload = new byte[508];
             byte[] converteddata = null;
-            byte[] converteddata1 = null;
-            int srcPayloadOffset = 0;
+            byte[] compresseddata = null;
 
             MyLinkList packetptr = null;
 
@@ -452,17 +450,14 @@ namespace LTP
                                 // else start with the payload.
                                 if (pmc.COMPRESSION_TYPE == 'Y')
                                 {
-                                    converteddata = null;
-                                    System.Net.IPAddress.NetworkToHostOrder(BitConverter.ToInt16(decompressedPayload, srcPayloadOffset));
-
                                     // The payload is copied only when DATA_SIZE is positive
                                     // and fits in what remains of the packet. This keeps
                                     // BlockCopy within the packet's bounds.
                                     if (pmc.DATA_SIZE > 0 && pmc.DATA_SIZE <= packetptr.data.Length - offset)
                                     {
-                                        converteddata1 = new byte[pmc.DATA_SIZE];
-                                        Buffer.BlockCopy(packetptr.data, offset, converteddata1, 0, pmc.DATA_SIZE);
-                                        DecompressData(converteddata1, out converteddata);
+                                        compresseddata = new byte[pmc.DATA_SIZE];
+                                        Buffer.BlockCopy(packetptr.data, offset, compresseddata, 0, pmc.DATA_SIZE);
+                                        DecompressData(compresseddata, out converteddata);
                                         // Content type 'B' is parsed as a blink packet. Any
                                         // other content type is treated as tagged text.
                                         if (pmc.CONTENT_TYPE == 'B')
@@ -591,10 +586,8 @@ namespace LTP
         /// </summary>
         public void BcastDataProcessBlink()
         {
-            byte[] decompressedPayload = new byte[508];
             byte[] converteddata = null;
-            byte[] converteddata1 = null;
-            int srcPayloadOffset = 0;
+            byte[] compresseddata = null;
 
             MyLinkList packetptr = null;
 
@@ -710,14 +703,11 @@ namespace LTP
                                     // else start with the payload.
                                     if (pmc.COMPRESSION_TYPE == 'Y')
                                     {
-                                        converteddata = null;
-                                        System.Net.IPAddress.NetworkToHostOrder(BitConverter.ToInt16(decompressedPayload, srcPayloadOffset));
-
                                         if (pmc.DATA_SIZE > 0 && pmc.DATA_SIZE <= packetptr.data.Length - offset)
                                         {
-                                            converteddata1 = new byte[pmc.DATA_SIZE];
-                                            Buffer.BlockCopy(packetptr.data, offset, converteddata1, 0, pmc.DATA_SIZE);
-                                            DecompressData(converteddata1, out converteddata);
+                                            compresseddata = new byte[pmc.DATA_SIZE];
+                                            Buffer.BlockCopy(packetptr.data, offset, compresseddata, 0, pmc.DATA_SIZE);
+                                            DecompressData(compresseddata, out converteddata);
                                             string[] pa = System.Text.Encoding.ASCII.GetString(converteddata).Replace("=[", "$").Replace("]", "").Split('$');
                                             if (pa[0] == "49")
                                             {
@@ -801,7 +791,7 @@ namespace LTP
         }
     }
 
-    public static class method
+    public static class StreamExtensions
     {
         /// <summary>
         /// Copies in 16 KB blocks until Read returns 0. Both streams stay open, and the caller owns
