@@ -11,8 +11,8 @@ namespace LTP
     public class BSECDRate
     {
         #region Variables
-        private Thread _DBThread = null;
-        private volatile bool bDBRunning = false;
+        private Thread _SendThread = null;
+        private volatile bool bSendRunning = false;
         private static readonly Object sync = new Object();
         long nTotalSql = 0;
         #endregion
@@ -21,7 +21,7 @@ namespace LTP
         /// <summary>
         /// Create New Thread For Send Update
         /// </summary>
-        private void UpdateDatabaseEx()
+        private void SendUpdates()
         {
             MyLinkList TempList = null;
 
@@ -32,9 +32,9 @@ namespace LTP
                 {
                     // CreateLTPUpdateNode appends under the same lock, so a node comes either before
                     // this check and is sent here, or after it and starts a new thread.
-                    if (Variables.BSECDDBFront == null) { bDBRunning = false; break; }
-                    TempList = Variables.BSECDDBFront;
-                    Variables.BSECDDBFront = Variables.BSECDDBFront.link;
+                    if (Variables.BSECDUpdateFront == null) { bSendRunning = false; break; }
+                    TempList = Variables.BSECDUpdateFront;
+                    Variables.BSECDUpdateFront = Variables.BSECDUpdateFront.link;
                 }
 
                 try
@@ -58,23 +58,23 @@ namespace LTP
             MyLinkList TempList = new MyLinkList(ltp);
             lock (sync)
             {
-                if (Variables.BSECDDBFront == null)
+                if (Variables.BSECDUpdateFront == null)
                 {
-                    Variables.BSECDDBFront = TempList;
-                    Variables.BSECDDBRear = Variables.BSECDDBFront;
+                    Variables.BSECDUpdateFront = TempList;
+                    Variables.BSECDUpdateRear = Variables.BSECDUpdateFront;
                 }
                 else
                 {
-                    Variables.BSECDDBRear.link = TempList;
-                    Variables.BSECDDBRear = TempList;
+                    Variables.BSECDUpdateRear.link = TempList;
+                    Variables.BSECDUpdateRear = TempList;
                 }
 
-                if (!bDBRunning)
+                if (!bSendRunning)
                 {
-                    _DBThread = new Thread(UpdateDatabaseEx);
+                    _SendThread = new Thread(SendUpdates);
                     // Set before Start so a parallel caller does not start a second drain thread.
-                    bDBRunning = true;
-                    _DBThread.Start();
+                    bSendRunning = true;
+                    _SendThread.Start();
                 }
             }
         }

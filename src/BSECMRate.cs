@@ -12,8 +12,8 @@ namespace LTP
     public class BSECMRate
     {
         #region Variables
-        private Thread _DBThread = null;
-        private volatile bool bDBRunning = false;
+        private Thread _SendThread = null;
+        private volatile bool bSendRunning = false;
         // Guards both the packet queue, which LTPBroadCastReader fills, and the update queue.
         internal static readonly Object sync = new Object();
         long nTotalSql = 0;
@@ -23,7 +23,7 @@ namespace LTP
         /// <summary>
         /// Create New Thread For Send Update
         /// </summary>
-        private void UpdateDatabaseEx()
+        private void SendUpdates()
         {
             MyLinkList TempList = null;
             
@@ -34,9 +34,9 @@ namespace LTP
                 {
                     // CreateLTPUpdateNode appends under the same lock, so a node comes either before
                     // this check and is sent here, or after it and starts a new thread.
-                    if (Variables.BSECMDBFront == null) { bDBRunning = false; break; }
-                    TempList = Variables.BSECMDBFront;
-                    Variables.BSECMDBFront = Variables.BSECMDBFront.link;
+                    if (Variables.BSECMUpdateFront == null) { bSendRunning = false; break; }
+                    TempList = Variables.BSECMUpdateFront;
+                    Variables.BSECMUpdateFront = Variables.BSECMUpdateFront.link;
                 }
 
                 try
@@ -60,23 +60,23 @@ namespace LTP
             MyLinkList TempList = new MyLinkList(ltp);
             lock (sync)
             {
-                if (Variables.BSECMDBFront == null)
+                if (Variables.BSECMUpdateFront == null)
                 {
-                    Variables.BSECMDBFront = TempList;
-                    Variables.BSECMDBRear = Variables.BSECMDBFront;
+                    Variables.BSECMUpdateFront = TempList;
+                    Variables.BSECMUpdateRear = Variables.BSECMUpdateFront;
                 }
                 else
                 {
-                    Variables.BSECMDBRear.link = TempList;
-                    Variables.BSECMDBRear = TempList;
+                    Variables.BSECMUpdateRear.link = TempList;
+                    Variables.BSECMUpdateRear = TempList;
                 }
 
-                if (!bDBRunning)
+                if (!bSendRunning)
                 {
-                    _DBThread = new Thread(UpdateDatabaseEx);
+                    _SendThread = new Thread(SendUpdates);
                     // Set before Start so a concurrent caller cannot start a duplicate drain thread.
-                    bDBRunning = true;
-                    _DBThread.Start();
+                    bSendRunning = true;
+                    _SendThread.Start();
                 }
             }
         }

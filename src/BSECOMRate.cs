@@ -11,8 +11,8 @@ namespace LTP
     public class BSECOMRate
     {
         #region Variables
-        private Thread _DBThread = null;
-        private volatile bool bDBRunning = false;
+        private Thread _SendThread = null;
+        private volatile bool bSendRunning = false;
         private static readonly Object sync = new Object();
         long nTotalSql = 0;
         #endregion
@@ -21,7 +21,7 @@ namespace LTP
         /// <summary>
         /// Create New Thread For Send Update
         /// </summary>
-        private void UpdateDatabaseEx()
+        private void SendUpdates()
         {
             // Drains the commodity LTP queue into Broadcast, tagging each node with its segment
             // first.
@@ -33,9 +33,9 @@ namespace LTP
                 {
                     // CreateLTPUpdateNode appends under the same lock, so a node comes either before
                     // this check and is sent here, or after it and starts a new thread.
-                    if (Variables.BSECOMDBFront == null) { bDBRunning = false; break; }
-                    TempList = Variables.BSECOMDBFront;
-                    Variables.BSECOMDBFront = Variables.BSECOMDBFront.link;
+                    if (Variables.BSECOMUpdateFront == null) { bSendRunning = false; break; }
+                    TempList = Variables.BSECOMUpdateFront;
+                    Variables.BSECOMUpdateFront = Variables.BSECOMUpdateFront.link;
                 }
 
                 try
@@ -59,24 +59,24 @@ namespace LTP
             MyLinkList TempList = new MyLinkList(ltp);
             lock (sync)
             {
-                if (Variables.BSECOMDBFront == null)
+                if (Variables.BSECOMUpdateFront == null)
                 {
-                    Variables.BSECOMDBFront = TempList;
-                    Variables.BSECOMDBRear = Variables.BSECOMDBFront;
+                    Variables.BSECOMUpdateFront = TempList;
+                    Variables.BSECOMUpdateRear = Variables.BSECOMUpdateFront;
                 }
                 else
                 {
-                    Variables.BSECOMDBRear.link = TempList;
-                    Variables.BSECOMDBRear = TempList;
+                    Variables.BSECOMUpdateRear.link = TempList;
+                    Variables.BSECOMUpdateRear = TempList;
                 }
 
-                if (!bDBRunning)
+                if (!bSendRunning)
                 {
-                    _DBThread = new Thread(UpdateDatabaseEx);
+                    _SendThread = new Thread(SendUpdates);
                     // The flag is set before Start so a second call cannot start another drain thread
                     // while this one spins up.
-                    bDBRunning = true;
-                    _DBThread.Start();
+                    bSendRunning = true;
+                    _SendThread.Start();
                 }
             }
         }

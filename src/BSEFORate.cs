@@ -12,8 +12,8 @@ namespace LTP
     public class BSEFORate
     {
         #region Variables
-        private Thread _DBThread = null;
-        private volatile bool bDBRunning = false;
+        private Thread _SendThread = null;
+        private volatile bool bSendRunning = false;
         private static readonly Object sync = new Object();
         long nTotalSql = 0;
         #endregion
@@ -22,7 +22,7 @@ namespace LTP
         /// <summary>
         /// Create New Thread For Send Update
         /// </summary>
-        private void UpdateDatabaseEx()
+        private void SendUpdates()
         {
             MyLinkList TempList = null;
 
@@ -33,9 +33,9 @@ namespace LTP
                 {
                     // CreateLTPUpdateNode appends under the same lock, so a node comes either before
                     // this check and is sent here, or after it and starts a new thread.
-                    if (Variables.BSEFODBFront == null) { bDBRunning = false; break; }
-                    TempList = Variables.BSEFODBFront;
-                    Variables.BSEFODBFront = Variables.BSEFODBFront.link;
+                    if (Variables.BSEFOUpdateFront == null) { bSendRunning = false; break; }
+                    TempList = Variables.BSEFOUpdateFront;
+                    Variables.BSEFOUpdateFront = Variables.BSEFOUpdateFront.link;
                 }
 
                 try
@@ -59,23 +59,23 @@ namespace LTP
             MyLinkList TempList = new MyLinkList(ltp);
             lock (sync)
             {
-                if (Variables.BSEFODBFront == null)
+                if (Variables.BSEFOUpdateFront == null)
                 {
-                    Variables.BSEFODBFront = TempList;
-                    Variables.BSEFODBRear = Variables.BSEFODBFront;
+                    Variables.BSEFOUpdateFront = TempList;
+                    Variables.BSEFOUpdateRear = Variables.BSEFOUpdateFront;
                 }
                 else
                 {
-                    Variables.BSEFODBRear.link = TempList;
-                    Variables.BSEFODBRear = TempList;
+                    Variables.BSEFOUpdateRear.link = TempList;
+                    Variables.BSEFOUpdateRear = TempList;
                 }
 
-                if (!bDBRunning)
+                if (!bSendRunning)
                 {
-                    _DBThread = new Thread(UpdateDatabaseEx);
+                    _SendThread = new Thread(SendUpdates);
                     // Set before Start so a second caller sees a drain already running.
-                    bDBRunning = true;
-                    _DBThread.Start();
+                    bSendRunning = true;
+                    _SendThread.Start();
                 }
             }
         }

@@ -13,8 +13,8 @@ namespace LTP
 {
     public class DGCXRate
     {
-        private Thread _DBThread = null;
-        private volatile bool bDBRunning = false;
+        private Thread _SendThread = null;
+        private volatile bool bSendRunning = false;
         private static readonly Object sync = new Object();
 
         private long nTotalSql = 0;
@@ -31,7 +31,7 @@ namespace LTP
         /// node is stamped with the "DGCX" segment. A failing send is logged and the loop moves on
         /// to the next node.
         /// </summary>
-        void UpdateDatabaseEx()
+        void SendUpdates()
         {
             MyLinkList ptr;
 
@@ -41,9 +41,9 @@ namespace LTP
                 {
                     // CreateLTPUpdateNode appends under the same lock, so a node comes either before
                     // this check and is sent here, or after it and starts a new thread.
-                    if (Variables.DGCXDBFront == null) { bDBRunning = false; break; }
-                    ptr = Variables.DGCXDBFront;
-                    Variables.DGCXDBFront = Variables.DGCXDBFront.link;
+                    if (Variables.DGCXUpdateFront == null) { bSendRunning = false; break; }
+                    ptr = Variables.DGCXUpdateFront;
+                    Variables.DGCXUpdateFront = Variables.DGCXUpdateFront.link;
                 }
 
                 try
@@ -61,39 +61,39 @@ namespace LTP
         }
 
         /// <summary>
-        /// Appends the update to the tail of the DGCXDB queue. When the queue is empty, front and
-        /// rear both point to the new node.
+        /// Appends the update to the tail of the DGCX update queue. When the queue is empty, front
+        /// and rear both point to the new node.
         /// </summary>
         void CreateLTPUpdateNode(LTPData ltp)
         {
-            MyLinkList ptrDB = new MyLinkList(ltp);
+            MyLinkList ptrUpdate = new MyLinkList(ltp);
 
             lock (sync)
             {
-                if (Variables.DGCXDBFront == null)
+                if (Variables.DGCXUpdateFront == null)
                 {
-                    Variables.DGCXDBFront = ptrDB;
-                    Variables.DGCXDBRear = Variables.DGCXDBFront;
+                    Variables.DGCXUpdateFront = ptrUpdate;
+                    Variables.DGCXUpdateRear = Variables.DGCXUpdateFront;
                 }
                 else
                 {
-                    Variables.DGCXDBRear.link = ptrDB;
-                    Variables.DGCXDBRear = ptrDB;
+                    Variables.DGCXUpdateRear.link = ptrUpdate;
+                    Variables.DGCXUpdateRear = ptrUpdate;
                 }
 
-                // The worker is started only when none is running. bDBRunning is set before Start so
-                // that the next enqueue does not start a second worker. The worker clears the flag
-                // itself once the queue is empty.
-                if (!bDBRunning)
+                // The worker is started only when none is running. bSendRunning is set before Start
+                // so that the next enqueue does not start a second worker. The worker clears the
+                // flag itself once the queue is empty.
+                if (!bSendRunning)
                 {
                     try
                     {
-                        _DBThread = null;
+                        _SendThread = null;
                         System.GC.Collect();
 
-                        _DBThread = new Thread(new ThreadStart(UpdateDatabaseEx));
-                        bDBRunning = true;
-                        _DBThread.Start();
+                        _SendThread = new Thread(new ThreadStart(SendUpdates));
+                        bSendRunning = true;
+                        _SendThread.Start();
                     }
                     catch (Exception ex)
                     {

@@ -12,8 +12,8 @@ namespace LTP
     /// </summary>
     public class MCXCDRate
     {
-        private Thread _DBThread;
-        private volatile bool bDBRunning = false;
+        private Thread _SendThread;
+        private volatile bool bSendRunning = false;
         private static readonly Object sync = new Object();
         XceedCompression Xceed;
         private long nTotalSql;
@@ -23,7 +23,7 @@ namespace LTP
         /// enqueue starts a new thread. One failed send is logged and skipped, and the rest of the
         /// queue is still sent.
         /// </summary>
-        private void UpdateDatabaseEx()
+        private void SendUpdates()
         {
             MyLinkList data = null;
             while (true)
@@ -32,9 +32,9 @@ namespace LTP
                 {
                     // CreateLTPUpdateNode appends under the same lock, so a node comes either before
                     // this check and is sent here, or after it and starts a new thread.
-                    if (Variables.MCXCDDBFront == null) { bDBRunning = false; break; }
-                    data = Variables.MCXCDDBFront;
-                    Variables.MCXCDDBFront = Variables.MCXCDDBFront.link;
+                    if (Variables.MCXCDUpdateFront == null) { bSendRunning = false; break; }
+                    data = Variables.MCXCDUpdateFront;
+                    Variables.MCXCDUpdateFront = Variables.MCXCDUpdateFront.link;
                 }
                 try
                 {
@@ -146,21 +146,21 @@ namespace LTP
             MyLinkList node = new MyLinkList(ltp);
             lock (sync)
             {
-                if (Variables.MCXCDDBFront == null)
+                if (Variables.MCXCDUpdateFront == null)
                 {
-                    Variables.MCXCDDBFront = node;
-                    Variables.MCXCDDBRear = Variables.MCXCDDBFront;
+                    Variables.MCXCDUpdateFront = node;
+                    Variables.MCXCDUpdateRear = Variables.MCXCDUpdateFront;
                 }
                 else
                 {
-                    Variables.MCXCDDBRear.link = node;
-                    Variables.MCXCDDBRear = node;
+                    Variables.MCXCDUpdateRear.link = node;
+                    Variables.MCXCDUpdateRear = node;
                 }
-                if (!bDBRunning)
+                if (!bSendRunning)
                 {
-                    _DBThread = new Thread(UpdateDatabaseEx);
-                    bDBRunning = true;
-                    _DBThread.Start();
+                    _SendThread = new Thread(SendUpdates);
+                    bSendRunning = true;
+                    _SendThread.Start();
                 }
             }
         }

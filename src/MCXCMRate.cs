@@ -12,8 +12,8 @@ namespace LTP
     /// </summary>
     public class MCXCMRate
     {
-        private Thread _DBThread;
-        private volatile bool bDBRunning = false;
+        private Thread _SendThread;
+        private volatile bool bSendRunning = false;
         private static readonly Object sync = new Object();
         XceedCompression Xceed;
         private long nTotalSql;
@@ -23,7 +23,7 @@ namespace LTP
         /// enqueue starts a new thread. One failed send is logged and skipped, and the rest of the
         /// queue is still sent.
         /// </summary>
-        private void UpdateDatabaseEx()
+        private void SendUpdates()
         {
             MyLinkList data = null;
             while (true)
@@ -32,9 +32,9 @@ namespace LTP
                 {
                     // CreateLTPUpdateNode appends under the same lock, so a node comes either before
                     // this check and is sent here, or after it and starts a new thread.
-                    if (Variables.MCXCMDBFront == null) { bDBRunning = false; break; }
-                    data = Variables.MCXCMDBFront;
-                    Variables.MCXCMDBFront = Variables.MCXCMDBFront.link;
+                    if (Variables.MCXCMUpdateFront == null) { bSendRunning = false; break; }
+                    data = Variables.MCXCMUpdateFront;
+                    Variables.MCXCMUpdateFront = Variables.MCXCMUpdateFront.link;
                 }
                 try
                 {
@@ -145,21 +145,21 @@ namespace LTP
             MyLinkList node = new MyLinkList(ltp);
             lock (sync)
             {
-                if (Variables.MCXCMDBFront == null)
+                if (Variables.MCXCMUpdateFront == null)
                 {
-                    Variables.MCXCMDBFront = node;
-                    Variables.MCXCMDBRear = Variables.MCXCMDBFront;
+                    Variables.MCXCMUpdateFront = node;
+                    Variables.MCXCMUpdateRear = Variables.MCXCMUpdateFront;
                 }
                 else
                 {
-                    Variables.MCXCMDBRear.link = node;
-                    Variables.MCXCMDBRear = node;
+                    Variables.MCXCMUpdateRear.link = node;
+                    Variables.MCXCMUpdateRear = node;
                 }
-                if (!bDBRunning)
+                if (!bSendRunning)
                 {
-                    _DBThread = new Thread(UpdateDatabaseEx);
-                    bDBRunning = true;
-                    _DBThread.Start();
+                    _SendThread = new Thread(SendUpdates);
+                    bSendRunning = true;
+                    _SendThread.Start();
                 }
             }
         }

@@ -13,8 +13,8 @@ namespace LTP
     /// </summary>
     public class MCXFORate
     {
-        private Thread _DBThread;
-        private volatile bool bDBRunning = false;
+        private Thread _SendThread;
+        private volatile bool bSendRunning = false;
         private static readonly Object sync = new Object();
         XceedCompression Xceed;
         private long nTotalSql;
@@ -23,7 +23,7 @@ namespace LTP
         /// enqueue starts a new thread. One failed send is logged and skipped, and the rest of the
         /// queue is still sent.
         /// </summary>
-        private void UpdateDatabaseEx()
+        private void SendUpdates()
         {
             MyLinkList data = null;
             while (true)
@@ -32,9 +32,9 @@ namespace LTP
                 {
                     // CreateLTPUpdateNode appends under the same lock, so a node comes either before
                     // this check and is sent here, or after it and starts a new thread.
-                    if (Variables.MCXFODBFront == null) { bDBRunning = false; break; }
-                    data = Variables.MCXFODBFront;
-                    Variables.MCXFODBFront = Variables.MCXFODBFront.link;
+                    if (Variables.MCXFOUpdateFront == null) { bSendRunning = false; break; }
+                    data = Variables.MCXFOUpdateFront;
+                    Variables.MCXFOUpdateFront = Variables.MCXFOUpdateFront.link;
                 }
 
                 try
@@ -146,21 +146,21 @@ namespace LTP
             MyLinkList node = new MyLinkList(ltp);
             lock (sync)
             {
-                if (Variables.MCXFODBFront == null)
+                if (Variables.MCXFOUpdateFront == null)
                 {
-                    Variables.MCXFODBFront = node;
-                    Variables.MCXFODBRear = Variables.MCXFODBFront;
+                    Variables.MCXFOUpdateFront = node;
+                    Variables.MCXFOUpdateRear = Variables.MCXFOUpdateFront;
                 }
                 else
                 {
-                    Variables.MCXFODBRear.link = node;
-                    Variables.MCXFODBRear = node;
+                    Variables.MCXFOUpdateRear.link = node;
+                    Variables.MCXFOUpdateRear = node;
                 }
-                if (!bDBRunning)
+                if (!bSendRunning)
                 {
-                    _DBThread = new Thread(UpdateDatabaseEx);
-                    bDBRunning = true;
-                    _DBThread.Start();
+                    _SendThread = new Thread(SendUpdates);
+                    bSendRunning = true;
+                    _SendThread.Start();
                 }
             }
         }

@@ -17,8 +17,8 @@ namespace LTP
 {
     public class MCXRate
     {
-        Thread _DBThread;
-        volatile bool bDBRunning = false;
+        Thread _SendThread;
+        volatile bool bSendRunning = false;
         static readonly Object sync = new Object();
         XceedZipLib.XceedCompression Xceed;
         long nTotalSql = 0;
@@ -53,7 +53,7 @@ namespace LTP
             }
         }
 
-        private void UpdateDatabaseEx()
+        private void SendUpdates()
         {
             MyLinkList LtpData = null;
             while (true)
@@ -62,9 +62,9 @@ namespace LTP
                 {
                     // CreateLTPUpdateNode appends under the same lock, so a node comes either before
                     // this check and is sent here, or after it and starts a new thread.
-                    if (Variables.MCXDBFront == null) { bDBRunning = false; break; }
-                    LtpData = Variables.MCXDBFront;
-                    Variables.MCXDBFront = Variables.MCXDBFront.link;
+                    if (Variables.MCXUpdateFront == null) { bSendRunning = false; break; }
+                    LtpData = Variables.MCXUpdateFront;
+                    Variables.MCXUpdateFront = Variables.MCXUpdateFront.link;
                 }
                 try
                 {
@@ -253,22 +253,22 @@ namespace LTP
             MyLinkList LtpData = new MyLinkList(ltp);
             lock (sync)
             {
-                if (Variables.MCXDBFront == null)
+                if (Variables.MCXUpdateFront == null)
                 {
-                    Variables.MCXDBFront = LtpData;
-                    Variables.MCXDBRear = Variables.MCXDBFront;
+                    Variables.MCXUpdateFront = LtpData;
+                    Variables.MCXUpdateRear = Variables.MCXUpdateFront;
                 }
                 else
                 {
-                    Variables.MCXDBRear.link = LtpData;
-                    Variables.MCXDBRear = LtpData;
+                    Variables.MCXUpdateRear.link = LtpData;
+                    Variables.MCXUpdateRear = LtpData;
                 }
-                if (bDBRunning == false)
+                if (bSendRunning == false)
                 {
 
-                    _DBThread = new Thread(new ThreadStart(UpdateDatabaseEx));
-                    bDBRunning = true;
-                    _DBThread.Start();
+                    _SendThread = new Thread(new ThreadStart(SendUpdates));
+                    bSendRunning = true;
+                    _SendThread.Start();
                 }
             }
         }

@@ -19,8 +19,8 @@ namespace LTP
 {
     public class NCDEXRate
     {
-        Thread _DBThread;
-        volatile bool bDBRunning = false;
+        Thread _SendThread;
+        volatile bool bSendRunning = false;
         static readonly Object sync = new Object();
         long nTotalSql = 0;
         List<string> ls;
@@ -47,7 +47,7 @@ namespace LTP
             }
         }
 
-        private void UpdateDatabaseEx()
+        private void SendUpdates()
         {
             MyLinkList LtpData = null;
             while (true)
@@ -56,9 +56,9 @@ namespace LTP
                 {
                     // CreateLTPUpdateNode appends under the same lock, so a node comes either before
                     // this check and is sent here, or after it and starts a new thread.
-                    if (Variables.NCDEXDBFront == null) { bDBRunning = false; break; }
-                    LtpData = Variables.NCDEXDBFront;
-                    Variables.NCDEXDBFront = Variables.NCDEXDBFront.link;
+                    if (Variables.NCDEXUpdateFront == null) { bSendRunning = false; break; }
+                    LtpData = Variables.NCDEXUpdateFront;
+                    Variables.NCDEXUpdateFront = Variables.NCDEXUpdateFront.link;
                 }
                 try
                 {
@@ -280,22 +280,22 @@ namespace LTP
             MyLinkList LtpData = new MyLinkList(ltp);
             lock (sync)
             {
-                if (Variables.NCDEXDBFront == null)
+                if (Variables.NCDEXUpdateFront == null)
                 {
-                    Variables.NCDEXDBFront = LtpData;
-                    Variables.NCDEXDBRear = Variables.NCDEXDBFront;
+                    Variables.NCDEXUpdateFront = LtpData;
+                    Variables.NCDEXUpdateRear = Variables.NCDEXUpdateFront;
                 }
                 else
                 {
-                    Variables.NCDEXDBRear.link = LtpData;
-                    Variables.NCDEXDBRear = LtpData;
+                    Variables.NCDEXUpdateRear.link = LtpData;
+                    Variables.NCDEXUpdateRear = LtpData;
                 }
-                if (bDBRunning == false)
+                if (bSendRunning == false)
                 {
 
-                    _DBThread = new Thread(new ThreadStart(UpdateDatabaseEx));
-                    bDBRunning = true;
-                    _DBThread.Start();
+                    _SendThread = new Thread(new ThreadStart(SendUpdates));
+                    bSendRunning = true;
+                    _SendThread.Start();
                 }
             }
         }

@@ -13,8 +13,8 @@ namespace LTP
     /// </summary>
     public class NSECDRate
     {
-        private Thread _DBThread;
-        private volatile bool bDBRunning = false;
+        private Thread _SendThread;
+        private volatile bool bSendRunning = false;
         private static readonly Object sync = new Object();
         private long nTotalSql;
 
@@ -23,7 +23,7 @@ namespace LTP
         /// enqueue starts a new thread. One failed send is logged and skipped, and the rest of the
         /// queue is still sent.
         /// </summary>
-        private void UpdateDatabaseEx()
+        private void SendUpdates()
         {
             MyLinkList data = null;
             while (true)
@@ -32,9 +32,9 @@ namespace LTP
                 {
                     // CreateLTPUpdateNode appends under the same lock, so a node comes either before
                     // this check and is sent here, or after it and starts a new thread.
-                    if (Variables.NSECDDBFront == null) { bDBRunning = false; break; }
-                    data = Variables.NSECDDBFront;
-                    Variables.NSECDDBFront = Variables.NSECDDBFront.link;
+                    if (Variables.NSECDUpdateFront == null) { bSendRunning = false; break; }
+                    data = Variables.NSECDUpdateFront;
+                    Variables.NSECDUpdateFront = Variables.NSECDUpdateFront.link;
                 }
                 try
                 {
@@ -190,25 +190,25 @@ namespace LTP
             MyLinkList node = new MyLinkList(ltp);
             lock (sync)
             {
-                if (Variables.NSECDDBFront == null)
+                if (Variables.NSECDUpdateFront == null)
                 {
-                    Variables.NSECDDBFront = node;
-                    Variables.NSECDDBRear = Variables.NSECDDBFront;
+                    Variables.NSECDUpdateFront = node;
+                    Variables.NSECDUpdateRear = Variables.NSECDUpdateFront;
                 }
                 else
                 {
-                    Variables.NSECDDBRear.link = node;
-                    Variables.NSECDDBRear = node;
+                    Variables.NSECDUpdateRear.link = node;
+                    Variables.NSECDUpdateRear = node;
                 }
-                if (!bDBRunning)
+                if (!bSendRunning)
                 {
                     try
                     {
-                        _DBThread = null;
+                        _SendThread = null;
                         GC.Collect();
-                        _DBThread = new Thread(UpdateDatabaseEx);
-                        bDBRunning = true;
-                        _DBThread.Start();
+                        _SendThread = new Thread(SendUpdates);
+                        bSendRunning = true;
+                        _SendThread.Start();
                     }
                     catch (Exception ee)
                     {

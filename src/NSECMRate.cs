@@ -13,12 +13,12 @@ namespace LTP
     /// </summary>
     public class NSECMRate
     {
-        Thread _DBThread;
-        volatile bool bDBRunning = false;
+        Thread _SendThread;
+        volatile bool bSendRunning = false;
         static readonly Object sync = new Object();
         long nTotalSql = 0;
 
-        private void UpdateDatabaseEx()
+        private void SendUpdates()
         {
             MyLinkList LtpData = null;
             while (true)
@@ -27,9 +27,9 @@ namespace LTP
                 {
                     // CreateLTPUpdateNode appends under the same lock, so a node comes either before
                     // this check and is sent here, or after it and starts a new thread.
-                    if (Variables.NSECMDBFront == null) { bDBRunning = false; break; }
-                    LtpData = Variables.NSECMDBFront;
-                    Variables.NSECMDBFront = Variables.NSECMDBFront.link;
+                    if (Variables.NSECMUpdateFront == null) { bSendRunning = false; break; }
+                    LtpData = Variables.NSECMUpdateFront;
+                    Variables.NSECMUpdateFront = Variables.NSECMUpdateFront.link;
                 }
                 try
                 {
@@ -166,21 +166,21 @@ namespace LTP
             MyLinkList LtpData = new MyLinkList(ltp);
             lock (sync)
             {
-                if (Variables.NSECMDBFront == null)
+                if (Variables.NSECMUpdateFront == null)
                 {
-                    Variables.NSECMDBFront = LtpData;
-                    Variables.NSECMDBRear = Variables.NSECMDBFront;
+                    Variables.NSECMUpdateFront = LtpData;
+                    Variables.NSECMUpdateRear = Variables.NSECMUpdateFront;
                 }
                 else
                 {
-                    Variables.NSECMDBRear.link = LtpData;
-                    Variables.NSECMDBRear = LtpData;
+                    Variables.NSECMUpdateRear.link = LtpData;
+                    Variables.NSECMUpdateRear = LtpData;
                 }
-                if (bDBRunning == false)
+                if (bSendRunning == false)
                 {
-                    _DBThread = new Thread(new ThreadStart(UpdateDatabaseEx));
-                    bDBRunning = true;
-                    _DBThread.Start();
+                    _SendThread = new Thread(new ThreadStart(SendUpdates));
+                    bSendRunning = true;
+                    _SendThread.Start();
                 }
             }
         }

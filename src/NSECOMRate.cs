@@ -13,8 +13,8 @@ namespace LTP
     /// </summary>
     public class NSECOMRate
     {
-        private Thread _DBThread;
-        private volatile bool bDBRunning = false;
+        private Thread _SendThread;
+        private volatile bool bSendRunning = false;
         private static readonly Object sync = new Object();
         private long nTotalSql;
 
@@ -23,7 +23,7 @@ namespace LTP
         /// enqueue starts a new thread. One failed send is logged and skipped, and the rest of the
         /// queue is still sent.
         /// </summary>
-        private void UpdateDatabaseEx()
+        private void SendUpdates()
         {
             MyLinkList data = null;
             while (true)
@@ -32,9 +32,9 @@ namespace LTP
                 {
                     // CreateLTPUpdateNode appends under the same lock, so a node comes either before
                     // this check and is sent here, or after it and starts a new thread.
-                    if (Variables.NSECOMDBFront == null) { bDBRunning = false; break; }
-                    data = Variables.NSECOMDBFront;
-                    Variables.NSECOMDBFront = Variables.NSECOMDBFront.link;
+                    if (Variables.NSECOMUpdateFront == null) { bSendRunning = false; break; }
+                    data = Variables.NSECOMUpdateFront;
+                    Variables.NSECOMUpdateFront = Variables.NSECOMUpdateFront.link;
                 }
                 try
                 {
@@ -191,25 +191,25 @@ namespace LTP
             MyLinkList node = new MyLinkList(ltp);
             lock (sync)
             {
-                if (Variables.NSECOMDBFront == null)
+                if (Variables.NSECOMUpdateFront == null)
                 {
-                    Variables.NSECOMDBFront = node;
-                    Variables.NSECOMDBRear = Variables.NSECOMDBFront;
+                    Variables.NSECOMUpdateFront = node;
+                    Variables.NSECOMUpdateRear = Variables.NSECOMUpdateFront;
                 }
                 else
                 {
-                    Variables.NSECOMDBRear.link = node;
-                    Variables.NSECOMDBRear = node;
+                    Variables.NSECOMUpdateRear.link = node;
+                    Variables.NSECOMUpdateRear = node;
                 }
-                if (!bDBRunning)
+                if (!bSendRunning)
                 {
                     try
                     {
-                        _DBThread = null;
+                        _SendThread = null;
                         GC.Collect();
-                        _DBThread = new Thread(UpdateDatabaseEx);
-                        bDBRunning = true;
-                        _DBThread.Start();
+                        _SendThread = new Thread(SendUpdates);
+                        bSendRunning = true;
+                        _SendThread.Start();
                     }
                     catch (Exception ee)
                     {

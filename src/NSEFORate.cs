@@ -9,12 +9,12 @@ namespace LTP
 {
     public class NSEFORate
     {
-        Thread _DBThread;
-        volatile bool bDBRunning = false;
+        Thread _SendThread;
+        volatile bool bSendRunning = false;
         static readonly Object sync = new Object();
         long nTotalSql = 0;
 
-        private void UpdateDatabaseEx()
+        private void SendUpdates()
         {
             MyLinkList LtpData = null;
             while (true)
@@ -23,9 +23,9 @@ namespace LTP
                 {
                     // CreateLTPUpdateNode appends under the same lock, so a node comes either before
                     // this check and is sent here, or after it and starts a new thread.
-                    if (Variables.NSEFODBFront == null) { bDBRunning = false; break; }
-                    LtpData = Variables.NSEFODBFront;
-                    Variables.NSEFODBFront = Variables.NSEFODBFront.link;
+                    if (Variables.NSEFOUpdateFront == null) { bSendRunning = false; break; }
+                    LtpData = Variables.NSEFOUpdateFront;
+                    Variables.NSEFOUpdateFront = Variables.NSEFOUpdateFront.link;
                 }
                 try
                 {
@@ -182,25 +182,25 @@ namespace LTP
             MyLinkList LtpData = new MyLinkList(ltp);
             lock (sync)
             {
-                if (Variables.NSEFODBFront == null)
+                if (Variables.NSEFOUpdateFront == null)
                 {
-                    Variables.NSEFODBFront = LtpData;
-                    Variables.NSEFODBRear = Variables.NSEFODBFront;
+                    Variables.NSEFOUpdateFront = LtpData;
+                    Variables.NSEFOUpdateRear = Variables.NSEFOUpdateFront;
                 }
                 else
                 {
-                    Variables.NSEFODBRear.link = LtpData;
-                    Variables.NSEFODBRear = LtpData;
+                    Variables.NSEFOUpdateRear.link = LtpData;
+                    Variables.NSEFOUpdateRear = LtpData;
                 }
-                if (bDBRunning == false)
+                if (bSendRunning == false)
                 {
                     try
                     {
-                        _DBThread = null;
+                        _SendThread = null;
                         GC.Collect();
-                        _DBThread = new Thread(new ThreadStart(UpdateDatabaseEx));
-                        bDBRunning = true;
-                        _DBThread.Start();
+                        _SendThread = new Thread(new ThreadStart(SendUpdates));
+                        bSendRunning = true;
+                        _SendThread.Start();
                     }
                     catch (Exception ex)
                     { LogWriter.WriteLog(this, ex); }
