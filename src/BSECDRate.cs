@@ -14,7 +14,7 @@ namespace LTP
         private Thread _SendThread = null;
         private volatile bool bSendRunning = false;
         private static readonly Object sync = new Object();
-        long nTotalSql = 0;
+        long nTotalRecords = 0;
         #endregion
 
         #region Ltp Update Process
@@ -118,12 +118,12 @@ namespace LTP
                             for (int count = 0; count < tt.Length; count++)
                             {
                                 // Only positive tokens of up to 8 digits with a positive LTP are
-                                // forwarded; rejected records still increment nTotalSql.
+                                // forwarded; rejected records still increment nTotalRecords.
                                 if (tt[count].nToken > 0 && tt[count].nToken.ToString().Length <= 8 && tt[count].nLtp > 0)//Skip Invalid Token Or LTP
                                 {
                                     CreateLTPUpdateNode(tt[count]);
                                 }
-                                nTotalSql++;
+                                nTotalRecords++;
                             }
                         }
                     }
@@ -140,7 +140,7 @@ namespace LTP
                                 {
                                     CreateLTPUpdateNode(tt[count]);
                                 }
-                                nTotalSql++;
+                                nTotalRecords++;
                             }
                         }
                     }

@@ -16,7 +16,7 @@ namespace LTP
         private volatile bool bSendRunning = false;
         // Guards both the packet queue, which LTPBroadCastReader fills, and the update queue.
         internal static readonly Object sync = new Object();
-        long nTotalSql = 0;
+        long nTotalRecords = 0;
         #endregion
 
         #region Ltp Update Process
@@ -127,7 +127,7 @@ namespace LTP
                                 // Type 2023 records pass the same token/LTP filter as 2020.
                                 if (tt[count].nToken > 0 && tt[count].nToken.ToString().Length == 6 && tt[count].nLtp > 0.00m)
                                 { CreateLTPUpdateNode(tt[count]); }
-                                nTotalSql++;
+                                nTotalRecords++;
                             }
                         }
                     }
@@ -144,7 +144,7 @@ namespace LTP
                                 // 12345 is skipped, and the LTP must be positive.
                                 if (tt[count].nToken > 0 && tt[count].nToken.ToString().Length == 6 && tt[count].nLtp > 0.00m)
                                 { CreateLTPUpdateNode(tt[count]); }
-                                nTotalSql++;
+                                nTotalRecords++;
                             }
                         }
                     }
@@ -197,7 +197,7 @@ namespace LTP
                                     // Moves to the next fixed-size record; the offset is advanced
                                     // only after a successful read.
                                     n += arrbfr.Length;
-                                    nTotalSql++;
+                                    nTotalRecords++;
                                 }
                             }
                         }
@@ -248,7 +248,7 @@ namespace LTP
                                     CreateLTPUpdateNode(pkt);
                                     // Steps by one record size to reach the next index entry.
                                     n += arrbfr.Length;
-                                    nTotalSql++;
+                                    nTotalRecords++;
                                 }
                             }
                         }

@@ -14,7 +14,7 @@ namespace LTP
         private Thread _SendThread = null;
         private volatile bool bSendRunning = false;
         private static readonly Object sync = new Object();
-        long nTotalSql = 0;
+        long nTotalRecords = 0;
         #endregion
 
         #region Ltp Update Process
@@ -126,7 +126,7 @@ namespace LTP
                                 }
                                 // Counts every parsed record, including the ones the filter
                                 // skipped.
-                                nTotalSql++;
+                                nTotalRecords++;
                             }
                         }
                     }
@@ -143,7 +143,7 @@ namespace LTP
                                 {
                                     CreateLTPUpdateNode(tt[count]);
                                 }
-                                nTotalSql++;
+                                nTotalRecords++;
                             }
                         }
                     }

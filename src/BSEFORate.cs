@@ -15,7 +15,7 @@ namespace LTP
         private Thread _SendThread = null;
         private volatile bool bSendRunning = false;
         private static readonly Object sync = new Object();
-        long nTotalSql = 0;
+        long nTotalRecords = 0;
         #endregion
 
         #region Ltp Update Process
@@ -119,7 +119,7 @@ namespace LTP
                                 // F&O records are forwarded with no token or LTP filter in both
                                 // 2023 and 2020.
                                 CreateLTPUpdateNode(tt[count]);
-                                nTotalSql++;
+                                nTotalRecords++;
                             }
                         }
                     }
@@ -133,7 +133,7 @@ namespace LTP
                             for (int count = 0; count < tt.Length; count++)
                             {
                                 CreateLTPUpdateNode(tt[count]);
-                                nTotalSql++;
+                                nTotalRecords++;
                             }
                         }
                     }
@@ -187,7 +187,7 @@ namespace LTP
                                     // The offset moves forward one record size only after the
                                     // record is parsed.
                                     n += arrbfr.Length;
-                                    nTotalSql++;
+                                    nTotalRecords++;
                                 }
                             }
                         }
@@ -237,7 +237,7 @@ namespace LTP
                                     CreateLTPUpdateNode(pkt);
                                     // Steps past this record to the next one.
                                     n += arrbfr.Length;
-                                    nTotalSql++;
+                                    nTotalRecords++;
                                 }
                             }
                         }

@@ -17,7 +17,7 @@ namespace LTP
         private volatile bool bSendRunning = false;
         private static readonly Object sync = new Object();
 
-        private long nTotalSql = 0;
+        private long nTotalRecords = 0;
         private const long sContBitFlag = 0x80;
         private const long sMask = 0x7f;
         private const long sSign = unchecked((long)0x8000000000000000);
@@ -500,7 +500,7 @@ namespace LTP
 
                                                 // The count goes up whenever the packet parsed, even
                                                 // if the conversion above failed.
-                                                nTotalSql++;
+                                                nTotalRecords++;
                                             }
 
                                         }
@@ -541,7 +541,7 @@ namespace LTP
                                                     LogWriter.WriteLog(this, ex);
                                                 }
 
-                                                nTotalSql++;
+                                                nTotalRecords++;
                                             }
                                         }
                                     }
@@ -736,7 +736,7 @@ namespace LTP
                                                     LogWriter.WriteLog(this, ex);
                                                 }
 
-                                                nTotalSql++;
+                                                nTotalRecords++;
                                             }
                                             blink.blink blinkdata = new blink.blink(converteddata, 0, converteddata.Length, 'B');
 

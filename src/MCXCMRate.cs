@@ -16,7 +16,7 @@ namespace LTP
         private volatile bool bSendRunning = false;
         private static readonly Object sync = new Object();
         XceedCompression Xceed;
-        private long nTotalSql;
+        private long nTotalRecords;
 
         /// <summary>
         /// Drains the outgoing queue until it is empty, then clears the running flag so the next
@@ -122,7 +122,7 @@ namespace LTP
                     ltp.sLastUpdate = dtC.AddSeconds(CM_PICTURE.LastTradeTime).ToString("HH:mm:ss");
                     ltp.sIndex = string.Empty;
                     CreateLTPUpdateNode(ltp);
-                    nTotalSql++;
+                    nTotalRecords++;
                 }
             }
             catch (Exception e)

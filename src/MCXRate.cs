@@ -21,7 +21,7 @@ namespace LTP
         volatile bool bSendRunning = false;
         static readonly Object sync = new Object();
         XceedZipLib.XceedCompression Xceed;
-        long nTotalSql = 0;
+        long nTotalRecords = 0;
 
         public MCXRate()
         {
@@ -144,7 +144,7 @@ namespace LTP
                                                     ltp.sLastUpdate = System.DateTime.Now.ToString("HH:mm:ss");
                                                     ltp.sIndex = string.Empty;
                                                     CreateLTPUpdateNode(ltp);
-                                                    nTotalSql++;
+                                                    nTotalRecords++;
                                                 }
                                             }
                                         }
@@ -225,7 +225,7 @@ namespace LTP
                                             ltp.sLastUpdate = dt.AddSeconds(ltpData.LastTradeTime).ToString("HH:mm:ss");
                                             ltp.sIndex = string.Empty;
                                             CreateLTPUpdateNode(ltp);
-                                            nTotalSql++;
+                                            nTotalRecords++;
                                         }
                                     }
                                 }

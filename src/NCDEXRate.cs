@@ -22,7 +22,7 @@ namespace LTP
         Thread _SendThread;
         volatile bool bSendRunning = false;
         static readonly Object sync = new Object();
-        long nTotalSql = 0;
+        long nTotalRecords = 0;
         List<string> ls;
 
         public NCDEXRate(ref LTPBroadCastReader LtpReceiver)
@@ -148,7 +148,7 @@ namespace LTP
                                                                 ltp.nTotalTradedValue = ltp.nLtp * ltp.nTotalTradedVolume;
                                                                 ltp.sLastUpdate = dt.AddSeconds((double)IPAddress.NetworkToHostOrder(ltpData.data[j].LastTradeTime)).ToString("HH:mm:ss");
                                                                 CreateLTPUpdateNode(ltp);
-                                                                nTotalSql++;
+                                                                nTotalRecords++;
                                                             }
                                                         }
                                                     }
@@ -250,7 +250,7 @@ namespace LTP
                                             ltp.sLastUpdate = System.DateTime.Now.ToString("HH:mm:ss");
                                             CreateLTPUpdateNode(ltp);
                                         }
-                                        nTotalSql++;
+                                        nTotalRecords++;
                                     }
                                     LogWriter.WriteLog(temp.Values[1].ToString() + " " + temp.Values[2].ToString() + " " + temp.Values[3].ToString() + " " + temp.Values[4].ToString() + " " + temp.Values[5]);
                                 }

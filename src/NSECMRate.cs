@@ -16,7 +16,7 @@ namespace LTP
         Thread _SendThread;
         volatile bool bSendRunning = false;
         static readonly Object sync = new Object();
-        long nTotalSql = 0;
+        long nTotalRecords = 0;
 
         private void SendUpdates()
         {
@@ -112,7 +112,7 @@ namespace LTP
                                     ltp.nDayLow = ((decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].LowPrice) / 100);
                                     ltp.sIndex = string.Empty;
                                     CreateLTPUpdateNode(ltp);
-                                    nTotalSql++;
+                                    nTotalRecords++;
                                 }
                             }
                             else if (nTransCode == 7207 && cComp.Length >= Marshal.SizeOf(typeof(NSECM_BCAST_INDICES)))
@@ -127,7 +127,7 @@ namespace LTP
                                     ltp.sIndex = Encoding.ASCII.GetString(ltpData.IndexData[j].IndexName).Trim();
                                     ltp.nIndexPerChange = ((decimal)IPAddress.NetworkToHostOrder(ltpData.IndexData[j].PercentChange) / 100.00M);
                                     CreateLTPUpdateNode(ltp);
-                                    nTotalSql++;
+                                    nTotalRecords++;
                                 }
                             }
                             else if (nTransCode == 7202 && cComp.Length >= Marshal.SizeOf(typeof(NSECM_BCAST_TICKER4)))
@@ -143,7 +143,7 @@ namespace LTP
                                     ltp.sLastUpdate = DateTime.Now.ToString("HH:mm:ss");
                                     ltp.sIndex = string.Empty;
                                     CreateLTPUpdateNode(ltp);
-                                    nTotalSql++;
+                                    nTotalRecords++;
                                 }
                             }
                         }

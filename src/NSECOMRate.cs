@@ -16,7 +16,7 @@ namespace LTP
         private Thread _SendThread;
         private volatile bool bSendRunning = false;
         private static readonly Object sync = new Object();
-        private long nTotalSql;
+        private long nTotalRecords;
 
         /// <summary>
         /// Drains the outgoing queue until it is empty, then clears the running flag so the next
@@ -141,7 +141,7 @@ namespace LTP
                                     ltp.sLastUpdate = dtC.AddSeconds(IPAddress.NetworkToHostOrder(OnlyMBP.data[i].LastTradeTime)).ToString("HH:mm:ss");
                                     ltp.sIndex = string.Empty;
                                     CreateLTPUpdateNode(ltp);
-                                    nTotalSql++;
+                                    nTotalRecords++;
                                 }
                             }
                             else if (iTransCode == 7202 && _RawData.Length >= Marshal.SizeOf(typeof(NSECOM_BCAST_TICKER)))
@@ -160,7 +160,7 @@ namespace LTP
                                     ltp.sLastUpdate = DateTime.Now.ToString("HH:mm:ss");
                                     ltp.sIndex = string.Empty;
                                     CreateLTPUpdateNode(ltp);
-                                    nTotalSql++;
+                                    nTotalRecords++;
                                 }
                             }
                         }

@@ -12,7 +12,7 @@ namespace LTP
         Thread _SendThread;
         volatile bool bSendRunning = false;
         static readonly Object sync = new Object();
-        long nTotalSql = 0;
+        long nTotalRecords = 0;
 
         private void SendUpdates()
         {
@@ -112,7 +112,7 @@ namespace LTP
                                                             ltp.nDayLow = ((decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].LowPrice) / 100);
                                                             ltp.nOpenintrest = 0.00M;
                                                                 CreateLTPUpdateNode(ltp);
-                                                                nTotalSql++;
+                                                                nTotalRecords++;
                                                     }
                                                     }
                                                 }
@@ -131,7 +131,7 @@ namespace LTP
                                                             ltp.sIndex = Encoding.ASCII.GetString(ltpData.IndexData[j].IndexName).Trim();
                                                             ltp.nIndexPerChange = ((decimal)IPAddress.NetworkToHostOrder(ltpData.IndexData[j].PercentChange) / 100.00M);
                                                                 CreateLTPUpdateNode(ltp);
-                                                                nTotalSql++;
+                                                                nTotalRecords++;
                                                         }
                                                     }
                                                 }
@@ -154,7 +154,7 @@ namespace LTP
                                                             ltp.nOpenintrest = ((decimal)IPAddress.NetworkToHostOrder(ltpData.IndexData[j].OpenInterest) / 100);
                                                             ltp.sIndex = string.Empty;
                                                                 CreateLTPUpdateNode(ltp);
-                                                                nTotalSql++;
+                                                                nTotalRecords++;
                                                         }
                                                     }
                                                 }
