@@ -55,7 +55,7 @@ namespace LTP
 
         private void SendUpdates()
         {
-            MyLinkList LtpData = null;
+            MyLinkList node = null;
             while (true)
             {
                 lock (sync)
@@ -63,13 +63,13 @@ namespace LTP
                     // CreateLTPUpdateNode appends under the same lock, so a node comes either before
                     // this check and is sent here, or after it and starts a new thread.
                     if (Variables.MCXUpdateFront == null) { bSendRunning = false; break; }
-                    LtpData = Variables.MCXUpdateFront;
+                    node = Variables.MCXUpdateFront;
                     Variables.MCXUpdateFront = Variables.MCXUpdateFront.link;
                 }
                 try
                 {
-                    LtpData.sSegment = "MCX";
-                    Broadcast.SendPacket(LtpData);
+                    node.sSegment = "MCX";
+                    Broadcast.SendPacket(node);
                 }
                 catch (Exception ex)
                 {
@@ -80,17 +80,17 @@ namespace LTP
 
         public void BcastDataProcessNew()
         {
-            MyLinkList LtpData = null;
+            MyLinkList node = null;
             try
             {
                 while (Variables.MCXFront != null)
                 {
-                    LtpData = Variables.MCXFront;
+                    node = Variables.MCXFront;
                     Variables.MCXProcess = (Variables.MCXProcess + 1);
                     Variables.MCXFront = Variables.MCXFront.link;
                     try
                     {
-                        Stream inputStream = new MemoryStream(LtpData.data, 19, LtpData.data.Length - 19);
+                        Stream inputStream = new MemoryStream(node.data, 19, node.data.Length - 19);
 
                         OpenFAST.Message fastMessage = null;
                         try
@@ -184,24 +184,24 @@ namespace LTP
             object objLTP = null;
             object LTPobj = null;
             Xceed = new XceedZipLib.XceedCompressionClass();
-            MyLinkList LtpData = null;
+            MyLinkList node = null;
             try
             {
                 s = new byte[5];
                 while (Variables.MCXFront != null)
                 {
-                    LtpData = Variables.MCXFront;
+                    node = Variables.MCXFront;
                     Variables.MCXProcess = (Variables.MCXProcess + 1);
                     Variables.MCXFront = Variables.MCXFront.link;
 
-                    Buffer.BlockCopy(LtpData.data, 0, s, 0, 5);
+                    Buffer.BlockCopy(node.data, 0, s, 0, 5);
                     if (s != null)
                     {
                         nOutBytes = Int16.Parse(Encoding.Default.GetString(s));
                         if (nOutBytes > 0)
                         {
                             cComp = new byte[nOutBytes];
-                            Buffer.BlockCopy(LtpData.data, 5, cComp, 0, nOutBytes);
+                            Buffer.BlockCopy(node.data, 5, cComp, 0, nOutBytes);
                             if (Xceed.License(Variables.XceedKey))
                             {
                                 LTPobj = cComp;
@@ -250,18 +250,18 @@ namespace LTP
 
         private void CreateLTPUpdateNode(LTPData ltp)
         {
-            MyLinkList LtpData = new MyLinkList(ltp);
+            MyLinkList node = new MyLinkList(ltp);
             lock (sync)
             {
                 if (Variables.MCXUpdateFront == null)
                 {
-                    Variables.MCXUpdateFront = LtpData;
+                    Variables.MCXUpdateFront = node;
                     Variables.MCXUpdateRear = Variables.MCXUpdateFront;
                 }
                 else
                 {
-                    Variables.MCXUpdateRear.link = LtpData;
-                    Variables.MCXUpdateRear = LtpData;
+                    Variables.MCXUpdateRear.link = node;
+                    Variables.MCXUpdateRear = node;
                 }
                 if (bSendRunning == false)
                 {

@@ -49,7 +49,7 @@ namespace LTP
 
         private void SendUpdates()
         {
-            MyLinkList LtpData = null;
+            MyLinkList node = null;
             while (true)
             {
                 lock (sync)
@@ -57,13 +57,13 @@ namespace LTP
                     // CreateLTPUpdateNode appends under the same lock, so a node comes either before
                     // this check and is sent here, or after it and starts a new thread.
                     if (Variables.NCDEXUpdateFront == null) { bSendRunning = false; break; }
-                    LtpData = Variables.NCDEXUpdateFront;
+                    node = Variables.NCDEXUpdateFront;
                     Variables.NCDEXUpdateFront = Variables.NCDEXUpdateFront.link;
                 }
                 try
                 {
-                    LtpData.sSegment = "NCDEX";
-                    Broadcast.SendPacket(LtpData);
+                    node.sSegment = "NCDEX";
+                    Broadcast.SendPacket(node);
                 }
                 catch (Exception ex)
                 {
@@ -75,7 +75,7 @@ namespace LTP
         public void BcastDataProcess()
         {
             DateTime dt = new DateTime(1980, 1, 1);
-            MyLinkList LtpData = null;
+            MyLinkList node = null;
             byte[] cComp = new byte[508];
             byte[] cCompIp = null;
             byte[] cCompOp = null;
@@ -91,23 +91,23 @@ namespace LTP
                 LZO = new LZOCompressor();
                 while (Variables.NCDEXFront != null)
                 {
-                    LtpData = Variables.NCDEXFront;
+                    node = Variables.NCDEXFront;
                     Variables.NCDEXProcess = (Variables.NCDEXProcess + 1);
                     Variables.NCDEXFront = Variables.NCDEXFront.link;
 
                     Buffer.SetByte(cRecieve, 0, (Byte)0);
-                    Buffer.BlockCopy(LtpData.data, 0, cRecieve, 0, LtpData.data.Length);
+                    Buffer.BlockCopy(node.data, 0, cRecieve, 0, node.data.Length);
 
                     objLTP = RawDeserialize(cRecieve, 0, typeof(NCDEX_BCAST_PACKET));
                     if (objLTP != null)
                     {
-                        NCDEX_BCAST_PACKET dnrPacket = (NCDEX_BCAST_PACKET)objLTP;
-                        Buffer.BlockCopy(dnrPacket.cCompData, 0, cComp, 0, 508);
+                        NCDEX_BCAST_PACKET bcastPacket = (NCDEX_BCAST_PACKET)objLTP;
+                        Buffer.BlockCopy(bcastPacket.cCompData, 0, cComp, 0, 508);
 
-                        nPacketsPerMessage = IPAddress.NetworkToHostOrder(dnrPacket.NoOfPacket);
+                        nPacketsPerMessage = IPAddress.NetworkToHostOrder(bcastPacket.NoOfPacket);
                         if (nPacketsPerMessage >= 1 && nPacketsPerMessage <= 2)
                         {
-                            if (LtpData.data[0] == 1)
+                            if (node.data[0] == 1)
                             {
                                 #region With Compression
                                 nMovetrack = 0;
@@ -175,26 +175,26 @@ namespace LTP
         }
         public void BcastDataProcessNew()
         {
-            MyLinkList LtpData = null;
+            MyLinkList node = null;
             try
             {
                 while (Variables.NCDEXFront != null)
                 {
-                    LtpData = Variables.NCDEXFront;
+                    node = Variables.NCDEXFront;
                     Variables.NCDEXProcess = (Variables.NCDEXProcess + 1);
                     Variables.NCDEXFront = Variables.NCDEXFront.link;
                     try
                     {
                         byte[] rawForDecode;
-                        if (LtpData.data[0] > 128)
+                        if (node.data[0] > 128)
                         {
-                            rawForDecode = new byte[LtpData.data.Length - 1];
-                            Array.Copy(LtpData.data, 1, rawForDecode, 0, rawForDecode.Length);
+                            rawForDecode = new byte[node.data.Length - 1];
+                            Array.Copy(node.data, 1, rawForDecode, 0, rawForDecode.Length);
                         }
                         else
                         {
-                            rawForDecode = new byte[LtpData.data.Length - 2];
-                            Array.Copy(LtpData.data, 2, rawForDecode, 0, rawForDecode.Length);
+                            rawForDecode = new byte[node.data.Length - 2];
+                            Array.Copy(node.data, 2, rawForDecode, 0, rawForDecode.Length);
                         }
 
                         //decode part
@@ -277,18 +277,18 @@ namespace LTP
 
         private void CreateLTPUpdateNode(LTPData ltp)
         {
-            MyLinkList LtpData = new MyLinkList(ltp);
+            MyLinkList node = new MyLinkList(ltp);
             lock (sync)
             {
                 if (Variables.NCDEXUpdateFront == null)
                 {
-                    Variables.NCDEXUpdateFront = LtpData;
+                    Variables.NCDEXUpdateFront = node;
                     Variables.NCDEXUpdateRear = Variables.NCDEXUpdateFront;
                 }
                 else
                 {
-                    Variables.NCDEXUpdateRear.link = LtpData;
-                    Variables.NCDEXUpdateRear = LtpData;
+                    Variables.NCDEXUpdateRear.link = node;
+                    Variables.NCDEXUpdateRear = node;
                 }
                 if (bSendRunning == false)
                 {

@@ -88,7 +88,7 @@ namespace LTP
                     if (iRecords < 1 || iRecords > 2) continue;
 
                     ibuffOffset = 0;
-                    for (int kkk = 0; kkk < iRecords; kkk++)
+                    for (int iMessage = 0; iMessage < iRecords; iMessage++)
                     {
                         _RawData = null;
                         // Each message starts with a two-byte big-endian length followed by that
@@ -106,11 +106,11 @@ namespace LTP
                         else
                         {
                             // A length of zero means the data after the prefix is used as it is,
-                            // without decompression. Setting kkk to 2 ends the loop after this
+                            // without decompression. Setting iMessage to 2 ends the loop after this
                             // message.
                             _RawData = new byte[(_Databack.Length - ibuffOffset - 2)];
                             Buffer.BlockCopy(_Databack, ibuffOffset + 2, _RawData, 0, _RawData.Length);
-                            kkk = 2;
+                            iMessage = 2;
                         }
 
                         // The output must hold at least the header. A decompression result that is

@@ -20,7 +20,7 @@ namespace LTP
 
         private void SendUpdates()
         {
-            MyLinkList LtpData = null;
+            MyLinkList node = null;
             while (true)
             {
                 lock (sync)
@@ -28,13 +28,13 @@ namespace LTP
                     // CreateLTPUpdateNode appends under the same lock, so a node comes either before
                     // this check and is sent here, or after it and starts a new thread.
                     if (Variables.NSECMUpdateFront == null) { bSendRunning = false; break; }
-                    LtpData = Variables.NSECMUpdateFront;
+                    node = Variables.NSECMUpdateFront;
                     Variables.NSECMUpdateFront = Variables.NSECMUpdateFront.link;
                 }
                 try
                 {
-                    LtpData.sSegment = "NSEEQ";
-                    Broadcast.SendPacket(LtpData);
+                    node.sSegment = "NSEEQ";
+                    Broadcast.SendPacket(node);
                 }
                 catch (Exception ex)
                 {
@@ -64,30 +64,30 @@ namespace LTP
                         Variables.NSECMProcess = Variables.NSECMReceive;
                         return;
                     }
-                    MyLinkList LtpData = Variables.NSECMFront;
+                    MyLinkList node = Variables.NSECMFront;
                     Variables.NSECMProcess = (Variables.NSECMProcess + 1);
                     Variables.NSECMFront = Variables.NSECMFront.link;
 
-                    NSECM_BCAST_PACKET dnrPacket = NSEFORate.RawDeserialize<NSECM_BCAST_PACKET>(LtpData.data);
-                    nPacketsPerMessage = IPAddress.NetworkToHostOrder(dnrPacket.NoOfPacket);
+                    NSECM_BCAST_PACKET bcastPacket = NSEFORate.RawDeserialize<NSECM_BCAST_PACKET>(node.data);
+                    nPacketsPerMessage = IPAddress.NetworkToHostOrder(bcastPacket.NoOfPacket);
                     if (nPacketsPerMessage < 1 || nPacketsPerMessage > 2) continue;
 
                     nMovetrack = 0;
                     for (int i = 0; i < nPacketsPerMessage; i++)
                     {
-                        nOutBytes = IPAddress.NetworkToHostOrder(BitConverter.ToInt16(dnrPacket.cCompData, nMovetrack));
+                        nOutBytes = IPAddress.NetworkToHostOrder(BitConverter.ToInt16(bcastPacket.cCompData, nMovetrack));
                         if (nOutBytes != 0)
                         {
                             cCompIp = new byte[nOutBytes];
-                            Buffer.BlockCopy(dnrPacket.cCompData, (nMovetrack + 2), cCompIp, 0, nOutBytes);
+                            Buffer.BlockCopy(bcastPacket.cCompData, (nMovetrack + 2), cCompIp, 0, nOutBytes);
                             cComp = LZO.Decompress(cCompIp);
                         }
                         else
                         {
                             // A length of 0: the rest of the packet is not compressed, and no
                             // message follows it.
-                            cComp = new byte[dnrPacket.cCompData.Length - nMovetrack - 2];
-                            Buffer.BlockCopy(dnrPacket.cCompData, (nMovetrack + 2), cComp, 0, cComp.Length);
+                            cComp = new byte[bcastPacket.cCompData.Length - nMovetrack - 2];
+                            Buffer.BlockCopy(bcastPacket.cCompData, (nMovetrack + 2), cComp, 0, cComp.Length);
                             i = 2;
                         }
 
@@ -163,18 +163,18 @@ namespace LTP
 
         private void CreateLTPUpdateNode(LTPData ltp)
         {
-            MyLinkList LtpData = new MyLinkList(ltp);
+            MyLinkList node = new MyLinkList(ltp);
             lock (sync)
             {
                 if (Variables.NSECMUpdateFront == null)
                 {
-                    Variables.NSECMUpdateFront = LtpData;
+                    Variables.NSECMUpdateFront = node;
                     Variables.NSECMUpdateRear = Variables.NSECMUpdateFront;
                 }
                 else
                 {
-                    Variables.NSECMUpdateRear.link = LtpData;
-                    Variables.NSECMUpdateRear = LtpData;
+                    Variables.NSECMUpdateRear.link = node;
+                    Variables.NSECMUpdateRear = node;
                 }
                 if (bSendRunning == false)
                 {

@@ -16,7 +16,7 @@ namespace LTP
 
         private void SendUpdates()
         {
-            MyLinkList LtpData = null;
+            MyLinkList node = null;
             while (true)
             {
                 lock (sync)
@@ -24,13 +24,13 @@ namespace LTP
                     // CreateLTPUpdateNode appends under the same lock, so a node comes either before
                     // this check and is sent here, or after it and starts a new thread.
                     if (Variables.NSEFOUpdateFront == null) { bSendRunning = false; break; }
-                    LtpData = Variables.NSEFOUpdateFront;
+                    node = Variables.NSEFOUpdateFront;
                     Variables.NSEFOUpdateFront = Variables.NSEFOUpdateFront.link;
                 }
                 try
                 {
-                    LtpData.sSegment = "NSEFO";
-                    Broadcast.SendPacket(LtpData);
+                    node.sSegment = "NSEFO";
+                    Broadcast.SendPacket(node);
                 }
                 catch (Exception ex)
                 {
@@ -60,13 +60,13 @@ namespace LTP
                         Variables.NSEFOProcess = Variables.NSEFOReceive;
                         return;
                     }
-                    MyLinkList LtpData = Variables.NSEFOFront;
+                    MyLinkList node = Variables.NSEFOFront;
                     Variables.NSEFOProcess = (Variables.NSEFOProcess + 1);
                     Variables.NSEFOFront = Variables.NSEFOFront.link;
 
-                    NSEFO_BCAST_PACKET dnrPacket = RawDeserialize<NSEFO_BCAST_PACKET>(LtpData.data);
+                    NSEFO_BCAST_PACKET bcastPacket = RawDeserialize<NSEFO_BCAST_PACKET>(node.data);
                     {
-                        nPacketsPerMessage = IPAddress.NetworkToHostOrder(dnrPacket.NoOfPacket);
+                        nPacketsPerMessage = IPAddress.NetworkToHostOrder(bcastPacket.NoOfPacket);
                         if (nPacketsPerMessage >= 1 && nPacketsPerMessage <= 2)
                         {
                             #region With Compression
@@ -74,18 +74,18 @@ namespace LTP
                             for (int i = 0; i < nPacketsPerMessage; i++)
                             {
                                 cComp = null;
-                                        nOutBytes = IPAddress.NetworkToHostOrder(BitConverter.ToInt16(dnrPacket.cCompData, nMovetrack));
+                                        nOutBytes = IPAddress.NetworkToHostOrder(BitConverter.ToInt16(bcastPacket.cCompData, nMovetrack));
                                         if (nOutBytes != 0)
                                         {
                                             cCompIp = new byte[nOutBytes];
-                                            Buffer.BlockCopy(dnrPacket.cCompData, (nMovetrack + 2), cCompIp, 0, nOutBytes);
+                                            Buffer.BlockCopy(bcastPacket.cCompData, (nMovetrack + 2), cCompIp, 0, nOutBytes);
                                             //Decompress the data
                                             cComp = LZO.Decompress(cCompIp);
                                         }
                                         else
                                         {
-                                            cComp = new byte[dnrPacket.cCompData.Length - nMovetrack - 2];
-                                            Buffer.BlockCopy(dnrPacket.cCompData, (nMovetrack + 2), cComp, 0, cComp.Length);
+                                            cComp = new byte[bcastPacket.cCompData.Length - nMovetrack - 2];
+                                            Buffer.BlockCopy(bcastPacket.cCompData, (nMovetrack + 2), cComp, 0, cComp.Length);
                                         i = 2;
                                         }
 
@@ -179,18 +179,18 @@ namespace LTP
 
         private void CreateLTPUpdateNode(LTPData ltp)
         {
-            MyLinkList LtpData = new MyLinkList(ltp);
+            MyLinkList node = new MyLinkList(ltp);
             lock (sync)
             {
                 if (Variables.NSEFOUpdateFront == null)
                 {
-                    Variables.NSEFOUpdateFront = LtpData;
+                    Variables.NSEFOUpdateFront = node;
                     Variables.NSEFOUpdateRear = Variables.NSEFOUpdateFront;
                 }
                 else
                 {
-                    Variables.NSEFOUpdateRear.link = LtpData;
-                    Variables.NSEFOUpdateRear = LtpData;
+                    Variables.NSEFOUpdateRear.link = node;
+                    Variables.NSEFOUpdateRear = node;
                 }
                 if (bSendRunning == false)
                 {
