@@ -160,8 +160,7 @@ namespace LTP
     }
 
     /// <summary>
-    /// 48 + 2 + 17 × 26 = 492 bytes. The entries are market data records despite the field name
-    /// IndexData.
+    /// 48 + 2 + 17 × 26 = 492 bytes.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 2)]
     internal struct NSECD_BCAST_TICKER
@@ -170,6 +169,6 @@ namespace LTP
         public NSECD_BCAST_HEAD head;
         public short NoOfRecord;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 17, ArraySubType = UnmanagedType.Struct)]
-        public NSECD_MKT_DATA[] IndexData;
+        public NSECD_MKT_DATA[] TickerData;
     }
 }

@@ -224,7 +224,7 @@ namespace LTP
         public NSECM_BCAST_HEAD head;
         public short NoOfRecord;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 28, ArraySubType = UnmanagedType.Struct)]
-        public NSECM_MKT_DATA[] IndexData;
+        public NSECM_MKT_DATA[] TickerData;
     }
 
     /// <summary>
@@ -237,7 +237,7 @@ namespace LTP
         public NSECM_BCAST_HEAD head;
         public short NoOfRecord;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 28, ArraySubType = UnmanagedType.Struct)]
-        public NSECM_MKT_DATA4[] IndexData;
+        public NSECM_MKT_DATA4[] TickerData;
     }
 
     /// <summary>

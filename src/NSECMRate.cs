@@ -133,12 +133,12 @@ namespace LTP
                             else if (nTransCode == 7202 && cComp.Length >= Marshal.SizeOf(typeof(NSECM_BCAST_TICKER4)))
                             {
                                 NSECM_BCAST_TICKER4 ltpData = NSEFORate.RawDeserialize<NSECM_BCAST_TICKER4>(cComp);
-                                for (int j = 0; j < IPAddress.NetworkToHostOrder(ltpData.NoOfRecord) && j < ltpData.IndexData.Length; j++)
+                                for (int j = 0; j < IPAddress.NetworkToHostOrder(ltpData.NoOfRecord) && j < ltpData.TickerData.Length; j++)
                                 {
                                     LTPData ltp = new LTPData();
-                                    ltp.nLtp = ((decimal)IPAddress.NetworkToHostOrder(ltpData.IndexData[j].FillPrice) / 100);
-                                    ltp.nToken = IPAddress.NetworkToHostOrder(ltpData.IndexData[j].TokenNo);
-                                    ltp.nTotalTradedVolume = (decimal)IPAddress.NetworkToHostOrder(ltpData.IndexData[j].FillVolume);
+                                    ltp.nLtp = ((decimal)IPAddress.NetworkToHostOrder(ltpData.TickerData[j].FillPrice) / 100);
+                                    ltp.nToken = IPAddress.NetworkToHostOrder(ltpData.TickerData[j].TokenNo);
+                                    ltp.nTotalTradedVolume = (decimal)IPAddress.NetworkToHostOrder(ltpData.TickerData[j].FillVolume);
                                     ltp.nTotalTradedValue = ltp.nLtp * ltp.nTotalTradedVolume;
                                     ltp.sLastUpdate = DateTime.Now.ToString("HH:mm:ss");
                                     ltp.sIndex = string.Empty;

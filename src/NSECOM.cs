@@ -98,6 +98,6 @@ namespace LTP
         public NSECOM_BCAST_HEAD head;
         public short NoOfRecord;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 17, ArraySubType = UnmanagedType.Struct)]
-        public NSECOM_MKT_DATA[] IndexData;
+        public NSECOM_MKT_DATA[] TickerData;
     }
 }

@@ -147,13 +147,13 @@ namespace LTP
                             else if (iTransCode == 7202 && _RawData.Length >= Marshal.SizeOf(typeof(NSECOM_BCAST_TICKER)))
                             {
                                 NSECOM_BCAST_TICKER TICKER = (NSECOM_BCAST_TICKER)RawDeserialize(_RawData, 0, typeof(NSECOM_BCAST_TICKER));
-                                int nRecords = Math.Min((int)IPAddress.NetworkToHostOrder(TICKER.NoOfRecord), TICKER.IndexData.Length);
+                                int nRecords = Math.Min((int)IPAddress.NetworkToHostOrder(TICKER.NoOfRecord), TICKER.TickerData.Length);
                                 for (int i = 0; i < nRecords; i++)
                                 {
                                     LTPData ltp = new LTPData();
-                                    ltp.nLtp = (decimal)IPAddress.NetworkToHostOrder(TICKER.IndexData[i].FillPrice) / 10000000;
-                                    ltp.nToken = IPAddress.NetworkToHostOrder(TICKER.IndexData[i].TokenNo);
-                                    ltp.nTotalTradedVolume = (decimal)IPAddress.NetworkToHostOrder(TICKER.IndexData[i].FillVolume);
+                                    ltp.nLtp = (decimal)IPAddress.NetworkToHostOrder(TICKER.TickerData[i].FillPrice) / 10000000;
+                                    ltp.nToken = IPAddress.NetworkToHostOrder(TICKER.TickerData[i].TokenNo);
+                                    ltp.nTotalTradedVolume = (decimal)IPAddress.NetworkToHostOrder(TICKER.TickerData[i].FillVolume);
                                     // Value is price times volume, for example 123.45 times 10
                                     // gives 1234.5.
                                     ltp.nTotalTradedValue = ltp.nLtp * ltp.nTotalTradedVolume;

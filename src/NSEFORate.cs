@@ -139,19 +139,19 @@ namespace LTP
                                                 {
                                                     NSEFO_BCAST_TICKER ltpData = RawDeserialize<NSEFO_BCAST_TICKER>(cComp);
                                                     {
-                                                        for (int j = 0; j < IPAddress.NetworkToHostOrder(ltpData.NoOfRecord) && j < ltpData.IndexData.Length; j++)
+                                                        for (int j = 0; j < IPAddress.NetworkToHostOrder(ltpData.NoOfRecord) && j < ltpData.TickerData.Length; j++)
                                                         {
                                                             LTPData ltp = new LTPData();
-                                                            ltp.nLtp = ((decimal)IPAddress.NetworkToHostOrder(ltpData.IndexData[j].FillPrice) / 100);
-                                                            ltp.nToken = IPAddress.NetworkToHostOrder(ltpData.IndexData[j].TokenNo);
-                                                            ltp.nTotalTradedVolume = (decimal)IPAddress.NetworkToHostOrder(ltpData.IndexData[j].FillVolume);
+                                                            ltp.nLtp = ((decimal)IPAddress.NetworkToHostOrder(ltpData.TickerData[j].FillPrice) / 100);
+                                                            ltp.nToken = IPAddress.NetworkToHostOrder(ltpData.TickerData[j].TokenNo);
+                                                            ltp.nTotalTradedVolume = (decimal)IPAddress.NetworkToHostOrder(ltpData.TickerData[j].FillVolume);
                                                             ltp.nTotalTradedValue = ltp.nLtp * ltp.nTotalTradedVolume;
                                                             ltp.sLastUpdate = DateTime.Now.ToString("HH:mm:ss");
                                                             ltp.nDayClose = 0.00M;
                                                             ltp.nDayOpen = 0.00M;
                                                             ltp.nDayHigh = 0.00M;
                                                             ltp.nDayLow = 0.00M;
-                                                            ltp.nOpenintrest = ((decimal)IPAddress.NetworkToHostOrder(ltpData.IndexData[j].OpenInterest) / 100);
+                                                            ltp.nOpenintrest = ((decimal)IPAddress.NetworkToHostOrder(ltpData.TickerData[j].OpenInterest) / 100);
                                                             ltp.sIndex = string.Empty;
                                                                 CreateLTPUpdateNode(ltp);
                                                                 nTotalRecords++;

@@ -14,6 +14,6 @@ namespace LTP
         public NSEFO_BCAST_HEAD head;
         public Int16 NoOfRecord;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 17, ArraySubType = UnmanagedType.Struct)]
-        public NSEFO_MKT_DATA[] IndexData;
+        public NSEFO_MKT_DATA[] TickerData;
     }
 }
