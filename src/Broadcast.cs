@@ -101,7 +101,6 @@ namespace LTP
                                 // Each node becomes one datagram; a send failure is logged and the
                                 // loop moves on to the next node.
                                 _Udp.Send(data, data.Length, _RemotEP);
-                                data = null;
                             }
                         }
 

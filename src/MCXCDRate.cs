@@ -118,8 +118,8 @@ namespace LTP
                     ltp.nLtp = (decimal)CD_PICTURE.LastTradePrice / 10000;
 
                     ltp.nToken = (int)CD_PICTURE.InstrumentIdentifier;
-                    ltp.nTotalTradedVolume = (decimal)CD_PICTURE.TotalQuantityTraded;
-                    ltp.nTotalTradedValue = (decimal)CD_PICTURE.TotalTradedValue;
+                    ltp.nTotalTradedVolume = CD_PICTURE.TotalQuantityTraded;
+                    ltp.nTotalTradedValue = CD_PICTURE.TotalTradedValue;
                     ltp.sLastUpdate = dtC.AddSeconds(CD_PICTURE.LastTradeTime).ToString("HH:mm:ss");
                     ltp.sIndex = string.Empty;
                     CreateLTPUpdateNode(ltp);

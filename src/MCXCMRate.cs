@@ -117,8 +117,8 @@ namespace LTP
                     // The price arrives scaled by 10000, for example 1234500 becomes 123.45.
                     ltp.nLtp = (decimal)CM_PICTURE.LastTradePrice / 10000;
                     ltp.nToken = (int)CM_PICTURE.InstrumentIdentifier;
-                    ltp.nTotalTradedVolume = (decimal)CM_PICTURE.TotalQuantityTraded;
-                    ltp.nTotalTradedValue = (decimal)CM_PICTURE.TotalTradedValue;
+                    ltp.nTotalTradedVolume = CM_PICTURE.TotalQuantityTraded;
+                    ltp.nTotalTradedValue = CM_PICTURE.TotalTradedValue;
                     ltp.sLastUpdate = dtC.AddSeconds(CM_PICTURE.LastTradeTime).ToString("HH:mm:ss");
                     ltp.sIndex = string.Empty;
                     CreateLTPUpdateNode(ltp);

@@ -118,8 +118,8 @@ namespace LTP
                     // The price arrives scaled by 10000, for example 1234500 becomes 123.45.
                     ltp.nLtp = (decimal)FO_PICTURE.LastTradePrice / 10000;
                     ltp.nToken = (int)FO_PICTURE.InstrumentIdentifier;
-                    ltp.nTotalTradedVolume = (decimal)FO_PICTURE.TotalQuantityTraded;
-                    ltp.nTotalTradedValue = (decimal)FO_PICTURE.TotalTradedValue;
+                    ltp.nTotalTradedVolume = FO_PICTURE.TotalQuantityTraded;
+                    ltp.nTotalTradedValue = FO_PICTURE.TotalTradedValue;
                     ltp.sLastUpdate = dtC.AddSeconds(FO_PICTURE.LastTradeTime).ToString("HH:mm:ss");
                     ltp.sIndex = string.Empty;
                     CreateLTPUpdateNode(ltp);

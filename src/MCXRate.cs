@@ -220,8 +220,8 @@ namespace LTP
                                             LTPData ltp = new LTPData();
                                             ltp.nLtp = ((decimal)ltpData.LastTradePrice / 100);
                                             ltp.nToken = (Int32)ltpData.InstrumentIdentifier;
-                                            ltp.nTotalTradedVolume = (decimal)ltpData.TotalQuantityTraded;
-                                            ltp.nTotalTradedValue = (decimal)ltpData.TotalTradedValue;
+                                            ltp.nTotalTradedVolume = ltpData.TotalQuantityTraded;
+                                            ltp.nTotalTradedValue = ltpData.TotalTradedValue;
                                             ltp.sLastUpdate = dt.AddSeconds(ltpData.LastTradeTime).ToString("HH:mm:ss");
                                             ltp.sIndex = string.Empty;
                                             CreateLTPUpdateNode(ltp);

@@ -95,7 +95,7 @@ namespace LTP
                     Variables.NCDEXProcess = (Variables.NCDEXProcess + 1);
                     Variables.NCDEXFront = Variables.NCDEXFront.link;
 
-                    Buffer.SetByte(cRecieve, 0, (Byte)0);
+                    Buffer.SetByte(cRecieve, 0, 0);
                     Buffer.BlockCopy(node.data, 0, cRecieve, 0, node.data.Length);
 
                     objLTP = RawDeserialize(cRecieve, 0, typeof(NCDEX_BCAST_PACKET));
@@ -144,9 +144,9 @@ namespace LTP
                                                                 LTPData ltp = new LTPData();
                                                                 ltp.nLtp = ((decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].LastTradedPrice) / 100);
                                                                 ltp.nToken = IPAddress.NetworkToHostOrder(ltpData.data[j].Token);
-                                                                ltp.nTotalTradedVolume = (decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].VolumeTradedToday);
+                                                                ltp.nTotalTradedVolume = IPAddress.NetworkToHostOrder(ltpData.data[j].VolumeTradedToday);
                                                                 ltp.nTotalTradedValue = ltp.nLtp * ltp.nTotalTradedVolume;
-                                                                ltp.sLastUpdate = dt.AddSeconds((double)IPAddress.NetworkToHostOrder(ltpData.data[j].LastTradeTime)).ToString("HH:mm:ss");
+                                                                ltp.sLastUpdate = dt.AddSeconds(IPAddress.NetworkToHostOrder(ltpData.data[j].LastTradeTime)).ToString("HH:mm:ss");
                                                                 CreateLTPUpdateNode(ltp);
                                                                 nTotalRecords++;
                                                             }
@@ -238,7 +238,6 @@ namespace LTP
                                 {
                                     if ("2".Contains(temp.Values[2].ToString()))
                                     {
-                                        String tempString = temp.ToString();
                                         LTPData ltp = new LTPData();
                                         if (temp.Values[5] != null)
                                         {

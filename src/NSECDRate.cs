@@ -127,7 +127,7 @@ namespace LTP
                                 NSECD_BCAST_ONLY_MBP OnlyMBP = (NSECD_BCAST_ONLY_MBP)RawDeserialize(_RawData, 0, typeof(NSECD_BCAST_ONLY_MBP));
                                 // The record count is capped at the array length so that a bad
                                 // count cannot index past the array.
-                                int nRecords = Math.Min((int)IPAddress.NetworkToHostOrder(OnlyMBP.NoOfRecord), OnlyMBP.data.Length);
+                                int nRecords = Math.Min(IPAddress.NetworkToHostOrder(OnlyMBP.NoOfRecord), OnlyMBP.data.Length);
                                 for (int i = 0; i < nRecords; i++)
                                 {
                                     LTPData ltp = new LTPData();
@@ -135,7 +135,7 @@ namespace LTP
                                     // becomes 123.45.
                                     ltp.nLtp = (decimal)IPAddress.NetworkToHostOrder(OnlyMBP.data[i].LastTradedPrice) / 10000000;
                                     ltp.nToken = IPAddress.NetworkToHostOrder(OnlyMBP.data[i].Token);
-                                    ltp.nTotalTradedVolume = (decimal)IPAddress.NetworkToHostOrder(OnlyMBP.data[i].VolumeTradedToday);
+                                    ltp.nTotalTradedVolume = IPAddress.NetworkToHostOrder(OnlyMBP.data[i].VolumeTradedToday);
                                     ltp.nTotalTradedValue = ltp.nLtp * ltp.nTotalTradedVolume;
                                     ltp.sLastUpdate = dtC.AddSeconds(IPAddress.NetworkToHostOrder(OnlyMBP.data[i].LastTradeTime)).ToString("HH:mm:ss");
                                     ltp.sIndex = string.Empty;
@@ -146,13 +146,13 @@ namespace LTP
                             else if (iTransCode == 7202 && _RawData.Length >= Marshal.SizeOf(typeof(NSECD_BCAST_TICKER)))
                             {
                                 NSECD_BCAST_TICKER TICKER = (NSECD_BCAST_TICKER)RawDeserialize(_RawData, 0, typeof(NSECD_BCAST_TICKER));
-                                int nRecords = Math.Min((int)IPAddress.NetworkToHostOrder(TICKER.NoOfRecord), TICKER.TickerData.Length);
+                                int nRecords = Math.Min(IPAddress.NetworkToHostOrder(TICKER.NoOfRecord), TICKER.TickerData.Length);
                                 for (int i = 0; i < nRecords; i++)
                                 {
                                     LTPData ltp = new LTPData();
                                     ltp.nLtp = (decimal)IPAddress.NetworkToHostOrder(TICKER.TickerData[i].FillPrice) / 10000000;
                                     ltp.nToken = IPAddress.NetworkToHostOrder(TICKER.TickerData[i].TokenNo);
-                                    ltp.nTotalTradedVolume = (decimal)IPAddress.NetworkToHostOrder(TICKER.TickerData[i].FillVolume);
+                                    ltp.nTotalTradedVolume = IPAddress.NetworkToHostOrder(TICKER.TickerData[i].FillVolume);
                                     // Value is price times volume, for example 123.45 times 10
                                     // gives 1234.5.
                                     ltp.nTotalTradedValue = ltp.nLtp * ltp.nTotalTradedVolume;

@@ -103,9 +103,9 @@ namespace LTP
                                     LTPData ltp = new LTPData();
                                     ltp.nLtp = ((decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].LastTradedPrice) / 100);
                                     ltp.nToken = IPAddress.NetworkToHostOrder(ltpData.data[j].Token);
-                                    ltp.nTotalTradedVolume = (decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].VolumeTradedToday);
+                                    ltp.nTotalTradedVolume = IPAddress.NetworkToHostOrder(ltpData.data[j].VolumeTradedToday);
                                     ltp.nTotalTradedValue = ltp.nLtp * ltp.nTotalTradedVolume;
-                                    ltp.sLastUpdate = dt.AddSeconds((double)IPAddress.NetworkToHostOrder(ltpData.data[j].LastTradeTime)).ToString("HH:mm:ss");
+                                    ltp.sLastUpdate = dt.AddSeconds(IPAddress.NetworkToHostOrder(ltpData.data[j].LastTradeTime)).ToString("HH:mm:ss");
                                     ltp.nDayClose = ((decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].ClosingPrice) / 100);
                                     ltp.nDayOpen = ((decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].OpenPrice) / 100);
                                     ltp.nDayHigh = ((decimal)IPAddress.NetworkToHostOrder(ltpData.data[j].HighPrice) / 100);
@@ -138,7 +138,7 @@ namespace LTP
                                     LTPData ltp = new LTPData();
                                     ltp.nLtp = ((decimal)IPAddress.NetworkToHostOrder(ltpData.TickerData[j].FillPrice) / 100);
                                     ltp.nToken = IPAddress.NetworkToHostOrder(ltpData.TickerData[j].TokenNo);
-                                    ltp.nTotalTradedVolume = (decimal)IPAddress.NetworkToHostOrder(ltpData.TickerData[j].FillVolume);
+                                    ltp.nTotalTradedVolume = IPAddress.NetworkToHostOrder(ltpData.TickerData[j].FillVolume);
                                     ltp.nTotalTradedValue = ltp.nLtp * ltp.nTotalTradedVolume;
                                     ltp.sLastUpdate = DateTime.Now.ToString("HH:mm:ss");
                                     ltp.sIndex = string.Empty;

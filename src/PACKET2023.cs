@@ -23,7 +23,7 @@ namespace LTP
                 msg = (BSECM_BCAST_MESSAGE_HEADER_2023)RawDeserialize(
                     GetBlock(Marshal.SizeOf(msg)), 0, typeof(BSECM_BCAST_MESSAGE_HEADER_2023));
 
-                this.nRecords = Convert.ToInt32(msg.NoOfRecord.ToString());
+                this.nRecords = msg.NoOfRecord;
 
 
             }
@@ -60,10 +60,9 @@ namespace LTP
                     { ltp[k].nLtp = (decimal)(IPAddress.NetworkToHostOrder(bsecmMP2023.LastTradeRate)) / 100; }
 
 
-                    ltp[k].nTotalTradedVolume = (decimal)IPAddress.NetworkToHostOrder(bsecmMP2023.Volume);
-                    ltp[k].nTotalTradedValue = (decimal)IPAddress.NetworkToHostOrder(bsecmMP2023.Value);
-                    ltp[k].nTotalTradedValue = ltp[k].nTotalTradedValue;
-                    if ((decimal)IPAddress.NetworkToHostOrder(bsecmMP2023.CloseRate) != decimal.Zero)
+                    ltp[k].nTotalTradedVolume = IPAddress.NetworkToHostOrder(bsecmMP2023.Volume);
+                    ltp[k].nTotalTradedValue = IPAddress.NetworkToHostOrder(bsecmMP2023.Value);
+                    if (IPAddress.NetworkToHostOrder(bsecmMP2023.CloseRate) != decimal.Zero)
                     {
                         if (Segment == "BSECD")
                         { ltp[k].nLtp = (decimal)IPAddress.NetworkToHostOrder(bsecmMP2023.CloseRate) / 10000; }
@@ -85,7 +84,7 @@ namespace LTP
 
                     BSECM_MARKET_PICTURE_com_2023 bsecmMarketPic = new BSECM_MARKET_PICTURE_com_2023();
 
-                    count = Convert.ToInt32(bsecmMP2023.NumberOfPricePoint.ToString());
+                    count = bsecmMP2023.NumberOfPricePoint;
                     for (int i = 0; i < 13; i++)
                     {
                         number = GetNextByteValue(2);
@@ -348,10 +347,9 @@ namespace LTP
                     else
                     { ltp[k].nLtp = (decimal)(IPAddress.NetworkToHostOrder(bsecmMP2020.LastTradeRate)) / 100; }
 
-                    ltp[k].nTotalTradedVolume = (decimal)IPAddress.NetworkToHostOrder(bsecmMP2020.Volume);
-                    ltp[k].nTotalTradedValue = (decimal)IPAddress.NetworkToHostOrder(bsecmMP2020.Value);
-                    ltp[k].nTotalTradedValue = ltp[k].nTotalTradedValue;
-                    if ((decimal)IPAddress.NetworkToHostOrder(bsecmMP2020.CloseRate) != decimal.Zero)
+                    ltp[k].nTotalTradedVolume = IPAddress.NetworkToHostOrder(bsecmMP2020.Volume);
+                    ltp[k].nTotalTradedValue = IPAddress.NetworkToHostOrder(bsecmMP2020.Value);
+                    if (IPAddress.NetworkToHostOrder(bsecmMP2020.CloseRate) != decimal.Zero)
                     {
                         if (Segment == "BSECD")
                         { ltp[k].nLtp = (decimal)(IPAddress.NetworkToHostOrder(bsecmMP2020.CloseRate)) / 10000; }
